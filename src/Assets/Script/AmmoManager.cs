@@ -44,6 +44,11 @@ public class AmmoManager : MonoBehaviour {
     public AmmoCfg[] ammoCfgs;
 }
 
+//AmmoType
+public enum AmmoType {
+    None, A, B, C, D, E, F, G, H, I, J, DEFAULT
+}
+
 //AmmoAttr
 public struct AmmoAttr {
     public AmmoType type;

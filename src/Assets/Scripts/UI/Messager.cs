@@ -2,9 +2,11 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public enum MessagerType {
-    AmmoPurchase,
-    AircraftPurchase,
-    AmmoSlotPurchase,
+    DEFAULT,
+    PURCHASE_AMMO,
+    PURCHASE_AIRCRAFT,
+    PURCHASE_SLOT,
+    LOGOUT_WARNING,
     XPCharge,
     PTCharge
 }//MessagerType
