@@ -166,7 +166,7 @@ namespace UnityEngine
             Engine engine = Engine.Current;
             bool wasBuilding = engine.building;
             engine.building = true;
-            GameObject copy = new GameObject(source.name);
+            GameObject copy = source.transform is RectTransform ? new GameObject(source.name, typeof(RectTransform)) : new GameObject(source.name);
             engine.building = wasBuilding;
             copy.tag = source.tag;
             copy.layer = source.layer;
