@@ -13,7 +13,8 @@ public static partial class BattleScene
 
     static partial void AddMinions(GameObject gameManager, BattleManager battleManager, List<PoolingManager.PoolingItems> pooling, Transform center)
     {
-        MinionPrefabs(gameManager.GetComponent<AmmoManager>(), pooling);
+        MinionAmmo(gameManager.GetComponent<AmmoManager>(), pooling);
+        MinionPrefabs(pooling);
 
         Transform[] spawns = new Transform[4];
         for (int i = 0; i < spawns.Length; i++)
@@ -41,7 +42,7 @@ public static partial class BattleScene
 
     static partial void AddBossMinions(GameObject aircraftPrefab, PlayerMinion playerMinion, List<PoolingManager.PoolingItems> pooling)
     {
-        MinionPrefabs(null, pooling);
+        MinionPrefabs(pooling);
 
         Transform[] sides = new Transform[2];
         for (int i = 0; i < sides.Length; i++)
@@ -97,64 +98,65 @@ public static partial class BattleScene
         return pooling.Find(item => item.prefab.name == name).prefab;
     }
 
-    /// <summary>The minion prefabs and what they need in the pool, made once a scene (the aircraft ask first); the minions' own ammo joins the AmmoManager.</summary>
-    private static void MinionPrefabs(AmmoManager ammoManager, List<PoolingManager.PoolingItems> pooling)
+    /// <summary>The minions' own ammo, DEFAULT: weak straight shots (rank 1) and a homing burst (rank 2, the last straw); its projectiles are tagged BossProjectile and hurt players.</summary>
+    private static void MinionAmmo(AmmoManager ammoManager, List<PoolingManager.PoolingItems> pooling)
     {
-        if (ammoManager != null && System.Array.FindIndex(ammoManager.ammoCfgs, c => c.type == AmmoType.DEFAULT) < 0)
+        GameObject Projectile(string name, int damage, bool homing)
         {
-            GameObject Projectile(string name, int damage, bool homing)
+            GameObject go = new GameObject(name);
+            go.tag = "BossProjectile";
+            go.layer = LayerMask.NameToLayer("BossProjectile");
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            Projectile p = go.AddComponent<Projectile>();
+            p.hitFX = Pooled(pooling, "HitFX");
+            p.abortFX = Pooled(pooling, "AbortFX");
+            p.bossText = "Boss";
+            p.playerText = "Player";
+            p.minionText = "Minion";
+            p.playerProjectileText = "PlayerProjectile";
+            p.bossProjectileText = "BossProjectile";
+            p.damage = damage;
+            p.duration = 2f;
+            if (homing)
             {
-                GameObject go = new GameObject(name);
-                go.tag = "BossProjectile";
-                go.layer = LayerMask.NameToLayer("BossProjectile");
-                go.AddComponent<BoxCollider>().isTrigger = true;
-                Projectile p = go.AddComponent<Projectile>();
-                p.hitFX = Pooled(pooling, "HitFX");
-                p.abortFX = Pooled(pooling, "AbortFX");
-                p.bossText = "Boss";
-                p.playerText = "Player";
-                p.minionText = "Minion";
-                p.playerProjectileText = "PlayerProjectile";
-                p.bossProjectileText = "BossProjectile";
-                p.damage = damage;
-                p.duration = 2f;
-                if (homing)
-                {
-                    p.homingLayer = LayerMask.GetMask("Player");
-                    p.homingRadius = 25f;
-                    p.homingAngle = 360f;
-                    p.homingInterval = 0.2f;
-                    p.rotLerpFactor = 3f;
-                    p.dummyLookAt = new GameObject("DummyLookAt").transform;
-                    p.dummyLookAt.SetParent(go.transform, false);
-                    p.duration = 3f;
-                }
-                Engine.Current.AsPrefab(go);
-                pooling.Add(new PoolingManager.PoolingItems { prefab = go, amount = 8 });
-                return go;
+                p.homingLayer = LayerMask.GetMask("Player");
+                p.homingRadius = 25f;
+                p.homingAngle = 360f;
+                p.homingInterval = 0.2f;
+                p.rotLerpFactor = 3f;
+                p.dummyLookAt = new GameObject("DummyLookAt").transform;
+                p.dummyLookAt.SetParent(go.transform, false);
+                p.duration = 3f;
             }
-
-            AmmoManager.AmmoLevel Level(GameObject projectile, int points, float speed, float interval, float reloadTime, int clip)
-            {
-                AmmoManager.AmmoLevelPoint[] levelPoints = new AmmoManager.AmmoLevelPoint[points];
-                for (int i = 0; i < points; i++)
-                    levelPoints[i] = new AmmoManager.AmmoLevelPoint { pointOffset = new Vector2(0f, 0.8f), angleOffset = (i - (points - 1) * 0.5f) * 25f };
-                return new AmmoManager.AmmoLevel { projectile = projectile, muzzleFX = Pooled(pooling, "MuzzleFX"), ammoLevelPoints = levelPoints, speed = speed, interval = interval, reloadTime = reloadTime, clip = clip };
-            }
-
-            List<AmmoManager.AmmoCfg> cfgs = new List<AmmoManager.AmmoCfg>(ammoManager.ammoCfgs);
-            cfgs.Add(new AmmoManager.AmmoCfg
-            {
-                type = AmmoType.DEFAULT,
-                ammoLevels = new[]
-                {
-                    Level(Projectile("MinionProjectile", 2, false), 1, 15f, 0.5f, 3f, 3),
-                    Level(Projectile("MinionHomingProjectile", 5, true), 3, 10f, 0.1f, 5f, 1),
-                },
-            });
-            ammoManager.ammoCfgs = cfgs.ToArray();
+            Engine.Current.AsPrefab(go);
+            pooling.Add(new PoolingManager.PoolingItems { prefab = go, amount = 8 });
+            return go;
         }
 
+        AmmoManager.AmmoLevel Level(GameObject projectile, int points, float speed, float interval, float reloadTime, int clip)
+        {
+            AmmoManager.AmmoLevelPoint[] levelPoints = new AmmoManager.AmmoLevelPoint[points];
+            for (int i = 0; i < points; i++)
+                levelPoints[i] = new AmmoManager.AmmoLevelPoint { pointOffset = new Vector2(0f, 0.8f), angleOffset = (i - (points - 1) * 0.5f) * 25f };
+            return new AmmoManager.AmmoLevel { projectile = projectile, muzzleFX = Pooled(pooling, "MuzzleFX"), ammoLevelPoints = levelPoints, speed = speed, interval = interval, reloadTime = reloadTime, clip = clip };
+        }
+
+        List<AmmoManager.AmmoCfg> cfgs = new List<AmmoManager.AmmoCfg>(ammoManager.ammoCfgs);
+        cfgs.Add(new AmmoManager.AmmoCfg
+        {
+            type = AmmoType.DEFAULT,
+            ammoLevels = new[]
+            {
+                Level(Projectile("MinionProjectile", 2, false), 1, 15f, 0.5f, 3f, 3),
+                Level(Projectile("MinionHomingProjectile", 5, true), 3, 10f, 0.1f, 5f, 1),
+            },
+        });
+        ammoManager.ammoCfgs = cfgs.ToArray();
+    }
+
+    /// <summary>The minion prefabs, the dropped ammo and the minions' effects, made once a scene (the aircraft ask first).</summary>
+    private static void MinionPrefabs(List<PoolingManager.PoolingItems> pooling)
+    {
         if (pooling.Exists(item => item.prefab.name == ShooterMinion))
             return;
 
@@ -251,7 +253,6 @@ public static partial class BattleScene
             attack.minionAttackDelay = 1f;
             attack.attackText = "Attack";
             attack.playerText = "Player";
-            Pool(go, name == MissileMinion ? 6 : 4);
             return attack;
         }
 
@@ -292,5 +293,8 @@ public static partial class BattleScene
         MinionAttack missile = Minion(MissileMinion, 5, 4f, 0f, 0f, false, true);
         missile.damage = 20;
         missile.isSuicide = true;
+
+        foreach (MinionAttack minion in new[] { shooter, dragger, suicide, lastStraw, missile })
+            Pool(minion.gameObject, minion == missile ? 6 : 4);
     }
 }
