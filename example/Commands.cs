@@ -43,7 +43,7 @@ public static partial class Commands
         return true;
     }
 
-    /// <summary>The stand-in for looking at the screen: the active panels and what their texts, sliders and buttons show.</summary>
+    /// <summary>The stand-in for looking at the screen: the active panels (an animated one while shown) and what their texts, sliders and buttons show.</summary>
     private static string Look()
     {
         StringBuilder sb = new StringBuilder();
@@ -55,6 +55,9 @@ public static partial class Commands
     private static void Look(Transform t, int depth, StringBuilder sb)
     {
         if (!t.gameObject.activeInHierarchy)
+            return;
+        Animator animator = t.GetComponent<Animator>();
+        if (animator != null && LoginUIManager.instance != null && !animator.GetBool(LoginUIManager.instance.msgAnimParamText))
             return;
         Text text = t.GetComponent<Text>();
         Slider slider = t.GetComponent<Slider>();

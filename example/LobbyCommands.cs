@@ -10,8 +10,8 @@ public static partial class Commands
         {
             case "login":
                 string[] words = arg.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
-                return Type("AccountInput", words.Length > 0 ? words[0] : string.Empty)
-                    && Type("PasswordInput", words.Length > 1 ? words[1] : string.Empty)
+                return Fill("AccountInput", words.Length > 0 ? words[0] : string.Empty)
+                    && Fill("PasswordInput", words.Length > 1 ? words[1] : string.Empty)
                     && Click("LoginButton");
             case "logout": return Click("LogoutButton");
             case "confirm": return Click("ConfirmButton");
@@ -24,15 +24,15 @@ public static partial class Commands
             case "close": return Click("CloseAmmoButton");
             case "buy": return Click("AmmoPanel" + AmmoLetter(arg));
             case "buycraft": return Click("CraftPurchasePanel");
-            case "exchange": return Type("ExchangeInput", arg) && Click("ExchangeButton");
-            case "chat": return Type("ChatInput", arg);
+            case "exchange": return Fill("ExchangeInput", arg) && Click("ExchangeButton");
+            case "chat": return Fill("ChatInput", arg);
             case "resolution": return NextResolution();
             default: return false;
         }
     }
 
     /// <summary>Types into an active, enabled and interactable input field: focus, the text, end of edit.</summary>
-    private static bool Type(string name, string text)
+    private static bool Fill(string name, string text)
     {
         InputField field = Control<InputField>(name);
         if (field == null || !field.IsActive() || !field.interactable)
