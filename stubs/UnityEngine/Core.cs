@@ -368,19 +368,6 @@ namespace UnityEngine
             return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            if (GetComponent<T>() is T found && found != null)
-                return found;
-            foreach (Transform child in transform.children)
-            {
-                T inChild = child.gameObject.GetComponentInChildren<T>();
-                if (inChild != null)
-                    return inChild;
-            }
-            return default(T);
-        }
-
         public T AddComponent<T>() where T : Component
         {
             return (T)AddComponent(typeof(T));
@@ -405,11 +392,6 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return Engine.Current.objects.Where(o => o.tag == tag && o.activeInHierarchy && !o.destroyed).ToArray();
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectsWithTag(tag).FirstOrDefault();
         }
 
         /// <summary>Awake and OnEnable for this hierarchy, now active.</summary>
@@ -483,11 +465,6 @@ namespace UnityEngine
             return owner.GetComponents<T>();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return owner.GetComponentInChildren<T>();
-        }
-
         public bool CompareTag(string tag)
         {
             return owner.CompareTag(tag);
@@ -559,11 +536,6 @@ namespace UnityEngine
             Engine.Current.invokes.Add(new InvokeEntry { target = this, method = methodName, time = Time.time + time, repeat = Mathf.Max(repeatRate, 0.0001f) });
         }
 
-        public void CancelInvoke()
-        {
-            Engine.Current.invokes.RemoveAll(e => e.target == (object)this);
-        }
-
         public void CancelInvoke(string methodName)
         {
             Engine.Current.invokes.RemoveAll(e => e.target == (object)this && e.method == methodName);
@@ -574,15 +546,6 @@ namespace UnityEngine
             return Engine.Current.invokes.Any(e => e.target == (object)this && e.method == methodName);
         }
 
-        public bool IsInvoking()
-        {
-            return Engine.Current.invokes.Any(e => e.target == (object)this);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 
     public enum Space
@@ -618,13 +581,6 @@ namespace UnityEngine
                     t = t.parentValue;
                 return t;
             }
-        }
-
-        public int childCount { get { return children.Count; } }
-
-        public Transform GetChild(int index)
-        {
-            return children[index];
         }
 
         public IEnumerator GetEnumerator()
@@ -677,11 +633,6 @@ namespace UnityEngine
                     return true;
             }
             return false;
-        }
-
-        public Transform Find(string n)
-        {
-            return children.FirstOrDefault(c => c.name == n);
         }
 
         public Vector3 lossyScale
@@ -747,11 +698,6 @@ namespace UnityEngine
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d)
-        {
-            return rotation * d;
-        }
-
         public void SetPositionAndRotation(Vector3 p, Quaternion r)
         {
             position = p;
@@ -785,11 +731,6 @@ namespace UnityEngine
         public void Rotate(Vector3 axis, float angle)
         {
             localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-        }
-
-        public void Rotate(float x, float y, float z)
-        {
-            Rotate(new Vector3(x, y, z), Space.Self);
         }
 
         public void LookAt(Transform target)
@@ -832,7 +773,6 @@ namespace UnityEngine
 
         public static float time { get { return Engine.Current.time; } }
 
-        public static int frameCount { get { return Engine.Current.frameCount; } }
     }
 
     public interface ILogger

@@ -21,7 +21,6 @@ namespace UnityEngine.Hosting
         internal bool building;
         internal float time, deltaTime, fixedTime, fixedDeltaTime = 0.02f, accumulator;
         internal bool inFixedStep;
-        internal int frameCount;
         internal bool logEnabled = true;
         internal int activeScene = -1;
 
@@ -103,7 +102,6 @@ namespace UnityEngine.Hosting
         {
             Run(() =>
             {
-                frameCount++;
                 deltaTime = dt;
                 accumulator += dt;
                 CallStarts();
