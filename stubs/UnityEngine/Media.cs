@@ -34,7 +34,6 @@ namespace UnityEngine
 
         public AudioClip clip;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
 
         public float volume
@@ -212,11 +211,6 @@ namespace UnityEngine
             Stop(true, ParticleSystemStopBehavior.StopEmitting);
         }
 
-        public void Stop(bool withChildren)
-        {
-            Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
-        }
-
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (ParticleSystem ps in Systems(withChildren))
@@ -324,12 +318,6 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
-        public Color color
-        {
-            get { return GetColor("_Color"); }
-            set { SetColor("_Color", value); }
-        }
-
         public Vector2 mainTextureOffset
         {
             get { return GetTextureOffset("_MainTex"); }
@@ -345,12 +333,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value)
         {
             colors[name] = value;
-        }
-
-        public Color GetColor(string name)
-        {
-            Color value;
-            return colors.TryGetValue(name, out value) ? value : new Color(1f, 1f, 1f, 1f);
         }
 
         public void SetFloat(string name, float value)
@@ -392,8 +374,6 @@ namespace UnityEngine
     {
         private Material sharedMaterialValue;
         [NonSerialized] private bool instanced;
-
-        public bool enabled { get; set; } = true;
 
         public Material sharedMaterial
         {

@@ -129,18 +129,6 @@ namespace UnityEngine
         [NonSerialized] private Vector3 accumulatedAcceleration;
         [NonSerialized] private Vector3 accumulatedVelocityChange;
 
-        public Vector3 velocity
-        {
-            get { return velocityValue; }
-            set { velocityValue = value; }
-        }
-
-        public float mass
-        {
-            get { return massValue; }
-            set { massValue = Mathf.Max(value, 1e-7f); }
-        }
-
         public float drag
         {
             get { return dragValue; }
@@ -225,10 +213,6 @@ namespace UnityEngine
         public Collider collider { get; }
 
         public Rigidbody rigidbody { get; }
-
-        public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider.gameObject; } }
-
-        public Transform transform { get { return gameObject.transform; } }
     }
 
     /// <summary>What Physics.Raycast reports about the nearest hit.</summary>
@@ -247,10 +231,6 @@ namespace UnityEngine
             get { return colliderValue; }
             internal set { colliderValue = value; }
         }
-
-        public Transform transform { get { return colliderValue != null ? colliderValue.transform : null; } }
-
-        public Rigidbody rigidbody { get { return colliderValue != null ? colliderValue.attachedRigidbody : null; } }
     }
 
     /// <summary>A bit mask of layers; layer names come from the host (Engine.Layers).</summary>
@@ -284,13 +264,6 @@ namespace UnityEngine
             return Array.IndexOf(Engine.Current.Layers, layerName);
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= 32)
-                return "";
-            return Engine.Current.Layers[layer] ?? "";
-        }
-
         public static int GetMask(params string[] layerNames)
         {
             int result = 0;
@@ -307,21 +280,6 @@ namespace UnityEngine
     /// <summary>Physics queries and the fixed-step simulation, per engine.</summary>
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
-        public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-
-        public static Vector3 gravity
-        {
-            get { return Engine.Current.State<PhysicsState>().gravity; }
-            set { Engine.Current.State<PhysicsState>().gravity = value; }
-        }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius)
-        {
-            return OverlapSphere(position, radius, DefaultRaycastLayers);
-        }
-
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
         {
             List<Collider> found = new List<Collider>();
@@ -336,34 +294,6 @@ namespace UnityEngine
                     found.Add(c);
             }
             return found.ToArray();
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction)
-        {
-            RaycastHit hit;
-            return Raycast(origin, direction, out hit, float.PositiveInfinity, DefaultRaycastLayers);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance)
-        {
-            RaycastHit hit;
-            return Raycast(origin, direction, out hit, maxDistance, DefaultRaycastLayers);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
-        {
-            RaycastHit hit;
-            return Raycast(origin, direction, out hit, maxDistance, layerMask);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo)
-        {
-            return Raycast(origin, direction, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
-        {
-            return Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)

@@ -23,24 +23,9 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
-        internal void Remove(Delegate call)
-        {
-            if (listeners == null)
-                return;
-            int index = listeners.FindIndex(d => d.Equals(call));
-            if (index >= 0)
-                listeners.RemoveAt(index);
-        }
-
         internal Delegate[] Calls
         {
             get { return listeners == null ? new Delegate[0] : listeners.ToArray(); }
-        }
-
-        public void RemoveAllListeners()
-        {
-            if (listeners != null)
-                listeners.Clear();
         }
     }
 
@@ -50,11 +35,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            Remove(call);
         }
 
         public void Invoke()
@@ -70,11 +50,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            Remove(call);
         }
 
         public void Invoke(T0 arg0)
@@ -116,17 +91,8 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    /// <summary>Kept empty: nothing routes events here; the host calls the handlers directly.</summary>
-    public class EventSystem : UIBehaviour
-    {
-    }
-
-    public class BaseEventData
-    {
-    }
-
     /// <summary>A touch or click as the host reports it, in screen pixels.</summary>
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public enum InputButton
         {
@@ -139,51 +105,9 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public PointerEventData(EventSystem eventSystem)
-        {
-        }
-
         public Vector2 position { get; set; }
 
-        public Vector2 delta { get; set; }
-
-        public Vector2 pressPosition { get; set; }
-
         public InputButton button { get; set; }
-    }
-
-    public interface IEventSystemHandler
-    {
-    }
-
-    public interface IPointerDownHandler : IEventSystemHandler
-    {
-        void OnPointerDown(PointerEventData eventData);
-    }
-
-    public interface IPointerUpHandler : IEventSystemHandler
-    {
-        void OnPointerUp(PointerEventData eventData);
-    }
-
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
-    }
-
-    public interface IBeginDragHandler : IEventSystemHandler
-    {
-        void OnBeginDrag(PointerEventData eventData);
-    }
-
-    public interface IDragHandler : IEventSystemHandler
-    {
-        void OnDrag(PointerEventData eventData);
-    }
-
-    public interface IEndDragHandler : IEventSystemHandler
-    {
-        void OnEndDrag(PointerEventData eventData);
     }
 }
 
@@ -218,12 +142,8 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
     /// <summary>A label; preferredWidth is a plain estimate from the widest line.</summary>
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         private string textValue = string.Empty;
 
@@ -249,7 +169,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         private float fillAmountValue = 1f;
 
@@ -260,12 +180,12 @@ namespace UnityEngine.UI
         }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
     }
 
     /// <summary>A control that can be made non-interactable and pressed by the pointer.</summary>
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
+    public class Selectable : UIBehaviour
     {
         private bool interactableValue = true;
         [NonSerialized] private bool isPointerDown;
@@ -308,7 +228,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>A button; OnPointerClick invokes onClick when it is active and interactable.</summary>
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -325,7 +245,7 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>A value between minValue and maxValue.</summary>
+    /// <summary>A value between 0 and 1 (Unity's default minValue and maxValue).</summary>
     public class Slider : Selectable
     {
         [Serializable]
@@ -333,46 +253,23 @@ namespace UnityEngine.UI
         {
         }
 
-        private float minValueField;
-        private float maxValueField = 1f;
         private float valueField;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-        public float minValue
-        {
-            get { return minValueField; }
-            set
-            {
-                minValueField = value;
-                Set(valueField, true);
-            }
-        }
-
-        public float maxValue
-        {
-            get { return maxValueField; }
-            set
-            {
-                maxValueField = value;
-                Set(valueField, true);
-            }
-        }
-
         public virtual float value
         {
             get { return valueField; }
-            set { Set(value, true); }
+            set { Set(value); }
         }
 
-        private void Set(float input, bool sendCallback)
+        private void Set(float input)
         {
-            float clamped = Mathf.Clamp(input, Math.Min(minValueField, maxValueField), Math.Max(minValueField, maxValueField));
+            float clamped = Mathf.Clamp01(input);
             if (clamped == valueField)
                 return;
             valueField = clamped;
-            if (sendCallback)
-                onValueChanged.Invoke(clamped);
+            onValueChanged.Invoke(clamped);
         }
     }
 
@@ -395,11 +292,6 @@ namespace UnityEngine.UI
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-
-        public bool isFocused
-        {
-            get { return focused; }
-        }
 
         public string text
         {
@@ -443,10 +335,6 @@ namespace UnityEngine.UI
         {
             public string text;
 
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 this.text = text;
@@ -478,22 +366,16 @@ namespace UnityEngine.UI
         public int value
         {
             get { return valueField; }
-            set { Set(value, true); }
+            set { Set(value); }
         }
 
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
-        }
-
-        private void Set(int input, bool sendCallback)
+        private void Set(int input)
         {
             if (input == valueField || optionList.Count == 0)
                 return;
             valueField = Mathf.Clamp(input, 0, optionList.Count - 1);
             RefreshShownValue();
-            if (sendCallback)
-                onValueChanged.Invoke(valueField);
+            onValueChanged.Invoke(valueField);
         }
 
         public void RefreshShownValue()
@@ -508,23 +390,10 @@ namespace UnityEngine.UI
                 optionList.Add(new OptionData(s));
             RefreshShownValue();
         }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            optionList.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            optionList.Clear();
-            valueField = 0;
-            RefreshShownValue();
-        }
     }
 
     /// <summary>Moves its content with the pointer while dragged; springs back to zero afterwards (elastic).</summary>
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    public class ScrollRect : UIBehaviour
     {
         [NonSerialized] private bool dragging;
         [NonSerialized] private Vector2 pointerStart;
@@ -591,7 +460,5 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public virtual float preferredWidth { get; set; } = -1f;
-
-        public virtual float preferredHeight { get; set; } = -1f;
     }
 }
