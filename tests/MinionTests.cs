@@ -407,6 +407,55 @@ public class MinionAmmoBossTests
         }
     }
 
+    [Fact]
+    public void HealingBreaksWhenTheHealerIsHurtOrThePlayersPart()
+    {
+        using (World w = new World(2))
+        {
+            // The boss is held off on both clients (the inspector value determineBossDelay): the two breaks outlast the 17 s before its mutation.
+            foreach (Engine c in w.Clients)
+                c.RegisterScene(1, () =>
+                {
+                    BattleScene.Build(new Settings());
+                    Engine.Current.FindAny("GameManager").GetComponent<BattleManager>().determineBossDelay = 600f;
+                });
+            StartBattle(w);
+            Fly(w, (w.A, "alice", new Vector3(22f, 10f, 8f)), (w.B, "bob", new Vector3(20f, 10f, 12f)));
+
+            // a body-hitter of the wave rams a player by chance (put beside him on both clients, away from the other)
+            Action<Engine, string, float> ram = (owner, player, side) =>
+            {
+                string hitter = null;
+                w.Until(() => (hitter = Minions(w.A, BodyHitter).FirstOrDefault()) != null && Active(w.B, hitter), 12, "a body-hitter");
+                foreach (Engine e in w.Clients)
+                    Place(e, hitter, Pos(owner, player) + new Vector3(side, 0f, 0f));
+                w.Until(() => w.Clients.All(e => HP(e, player) == 75), 2, player + " hurt on both clients");
+            };
+            Func<Engine, string, bool> bonded = (e, healed) =>
+                Clones(e, "HealingBondFX").Length == 1 && Clones(e, "HealingFX").Any(fx => fx.transform.parent.name == healed);
+            // the bond and the healing effects go on both clients, and neither player's HP rises any more (past a healing interval)
+            Action broken = () =>
+            {
+                w.Until(() => w.Clients.All(e => Clones(e, "HealingBondFX").Length == 0 && Clones(e, "HealingFX").Length == 0), 2, "the bond breaking");
+                int alice = HP(w.A, "alice"), bob = HP(w.B, "bob");
+                w.Step(36);
+                Assert.All(w.Clients, e => Assert.Equal((alice, bob), (HP(e, "alice"), HP(e, "bob"))));
+            };
+
+            // bob is hurt and alice, near him, heals him; then she is hurt herself: the bond breaks
+            ram(w.B, "bob", -1.5f);
+            w.Until(() => w.Clients.All(e => bonded(e, "bob") && HP(e, "bob") >= 80), 6, "alice healing bob");
+            w.Step(10); // she too "heals" (full) and sends her HP each second, in step with him: a hurt within 0.1 s after a send is not sent (Hurt)
+            ram(w.A, "alice", 1.5f);
+            broken();
+
+            // bob, now the less hurt, heals her; she flies off out of his range: the bond breaks
+            w.Until(() => w.Clients.All(e => bonded(e, "alice") && HP(e, "alice") >= 80), 6, "bob healing alice");
+            Fly(w, (w.A, "alice", new Vector3(22f, 10f, -4f)));
+            broken();
+        }
+    }
+
     // ---- issue 3: MinionAI ----
 
     [Fact]
