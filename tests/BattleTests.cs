@@ -420,7 +420,8 @@ public class BattleTests
             Do(w, w.A, "release");
             Assert.True(shown.Count >= 4, "several shots in a second");
             Assert.Equal(Enumerable.Range(0, shown.Count).Select(i => "A Lv.1 x" + (8 - i)), shown);
-            Assert.Equal(shown.Count - 1, Flying(w.A, "A1").Length);
+            // each shot flies once the server has echoed it
+            w.Until(() => Flying(w.A, "A1").Length == shown.Count - 1, 1, "every shot flying");
             Assert.DoesNotContain("AmmoText2", w.Screen(w.A));
         }
     }
