@@ -250,13 +250,16 @@ public class MinionAmmoBossTests
             string ammo = AmmoNear(w.A, ShootDown(w, w.B, "bob", shooter));
             Assert.NotNull(ammo);
 
-            // it drifts, the same on both clients, its letter and colour telling whether it fits
-            Vector3 dropped = Pos(w.A, ammo);
+            // it drifts on one path on both clients (one may be a few frames behind), its letter and colour telling whether it fits
+            Vector3[] from = w.Clients.Select(e => Pos(e, ammo)).ToArray();
             w.Step(10);
-            Assert.InRange(Flat(Pos(w.A, ammo), dropped), 0.6f, 1.4f);
+            Vector3[] to = w.Clients.Select(e => Pos(e, ammo)).ToArray();
+            Assert.InRange(Flat(to[0], from[0]), 0.6f, 1.4f);
+            Vector3 path = (to[0] - from[0]).normalized;
+            Vector3 off = to[1] - to[0];
+            Assert.True((off - Vector3.Dot(off, path) * path).magnitude < 0.5f && Vector3.Angle(to[1] - from[1], path) < 5f);
             foreach (Engine e in w.Clients)
             {
-                Assert.True((Pos(e, ammo) - Pos(w.A, ammo)).magnitude < 0.5f);
                 Ammo a = Comp<Ammo>(e, ammo);
                 Color expected = Fits(Letter(w.A, ammo)) ? a.compatibleColor : a.incompatibleColor;
                 Assert.All(a.textMeshs, t => Assert.Equal(Letter(w.A, ammo), t.text));
