@@ -49,7 +49,7 @@ public sealed class World : IDisposable
         {
             foreach (Engine e in Engines.ToArray())
                 e.Step(1f / 30f);
-            Thread.Sleep(1);
+            SpinWait.SpinUntil(() => Engine.MessagesInFlight == 0, 100);
         }
     }
 

@@ -57,6 +57,9 @@ namespace UnityEngine.Hosting
 
         public float Time { get { return time; } }
 
+        /// <summary>Network messages that engines of this process have sent and their peers not yet received.</summary>
+        public static long MessagesInFlight { get { return UnityEngine.Networking.TransportConnection.InFlight(); } }
+
         public int ActiveScene { get { return activeScene; } }
 
         public int SceneCount { get { return scenes.Count; } }

@@ -442,7 +442,10 @@ namespace UnityEngine.Networking
                     c.Stream.ReadExactly(payload, 0, length);
                     c.LastHeard = Stopwatch.GetTimestamp();
                     if (header[4] == DataFrame)
+                    {
                         events.Enqueue(new TransportEvent(NetworkEventType.DataEvent, c.id, header[5], payload));
+                        c.Arrived();
+                    }
                     else if (header[4] == PingFrame)
                         c.Write(PongFrame, 0, payload, payload.Length);
                     else if (header[4] == PongFrame && length == 8)
@@ -509,8 +512,13 @@ namespace UnityEngine.Networking
         private volatile bool closed;
         private volatile NetworkStream stream;
         private long lastHeard;
+        private long written, read;
+        private string local, remote;
         public volatile bool closedLocally;
         public volatile int rtt;
+
+        /// <summary>The open connections of every engine in this process, to count what is still on its way.</summary>
+        private static readonly ConcurrentDictionary<TransportConnection, bool> open = new ConcurrentDictionary<TransportConnection, bool>();
 
         public TransportConnection(int id)
         {
@@ -539,6 +547,9 @@ namespace UnityEngine.Networking
                 try
                 {
                     tcp.NoDelay = true;
+                    local = tcp.Client.LocalEndPoint.ToString();
+                    remote = tcp.Client.RemoteEndPoint.ToString();
+                    open[this] = true;
                     stream = tcp.GetStream();
                 }
                 catch (Exception)
@@ -576,10 +587,32 @@ namespace UnityEngine.Networking
             }
         }
 
+        /// <summary>A data frame has arrived and is queued for Receive.</summary>
+        public void Arrived()
+        {
+            Interlocked.Increment(ref read);
+        }
+
+        /// <summary>Data frames written by engines of this process that their peers have not read yet.</summary>
+        public static long InFlight()
+        {
+            TransportConnection[] all = open.Keys.ToArray();
+            long count = 0;
+            foreach (TransportConnection c in all)
+            {
+                TransportConnection peer = all.FirstOrDefault(p => p.local == c.remote && p.remote == c.local);
+                if (peer != null)
+                    count += Math.Max(0, Interlocked.Read(ref c.written) - Interlocked.Read(ref peer.read));
+            }
+            return count;
+        }
+
         private void WriteFrame(byte[] frame)
         {
             try
             {
+                if (frame[4] == TransportState.DataFrame)
+                    Interlocked.Increment(ref written);
                 stream.Write(frame, 0, frame.Length);
             }
             catch (Exception)
@@ -593,6 +626,7 @@ namespace UnityEngine.Networking
             lock (closeLock)
             {
                 closed = true;
+                open.TryRemove(this, out bool _);
                 if (client != null)
                     client.Close();
             }
