@@ -291,7 +291,7 @@ public class MinionAmmoBossTests
 
             // an unfitting one bounces away from him, on both clients, and adds nothing
             string straw = null;
-            w.Until(() => (straw = Minions(w.A, LastStraw).FirstOrDefault()) != null, 5, "a last straw");
+            w.Until(() => (straw = Minions(w.A, LastStraw).FirstOrDefault(n => Active(w.B, n))) != null, 5, "a last straw on both clients");
             string other = AmmoNear(w.A, ShootDown(w, w.B, "bob", straw));
             Assert.NotNull(other);
             while (Fits(Letter(w.A, other)))
