@@ -110,11 +110,7 @@ public static partial class BattleScene
             Projectile p = go.AddComponent<Projectile>();
             p.hitFX = Pooled(pooling, "HitFX");
             p.abortFX = Pooled(pooling, "AbortFX");
-            p.bossText = "Boss";
-            p.playerText = "Player";
-            p.minionText = "Minion";
-            p.playerProjectileText = "PlayerProjectile";
-            p.bossProjectileText = "BossProjectile";
+            Tags(p);
             p.damage = damage;
             p.duration = 2f;
             if (homing)

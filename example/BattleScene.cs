@@ -14,6 +14,16 @@ public static partial class BattleScene
     /// <summary>The boss's own minion groups of an aircraft, before it becomes a prefab.</summary>
     static partial void AddBossMinions(GameObject aircraftPrefab, PlayerMinion playerMinion, List<PoolingManager.PoolingItems> pooling);
 
+    /// <summary>The tags a projectile compares, as the project names them.</summary>
+    private static void Tags(Projectile p)
+    {
+        p.bossText = "Boss";
+        p.playerText = "Player";
+        p.minionText = "Minion";
+        p.playerProjectileText = "PlayerProjectile";
+        p.bossProjectileText = "BossProjectile";
+    }
+
     public static void Build(Settings settings)
     {
         int playerLayer = LayerMask.NameToLayer("Player");
@@ -84,11 +94,7 @@ public static partial class BattleScene
             Projectile p = go.AddComponent<Projectile>();
             p.hitFX = hitFX;
             p.abortFX = abortFX;
-            p.bossText = "Boss";
-            p.playerText = "Player";
-            p.minionText = "Minion";
-            p.playerProjectileText = "PlayerProjectile";
-            p.bossProjectileText = "BossProjectile";
+            Tags(p);
             p.damage = damage;
             p.duration = 2.5f;
             if (kind == Kind.Beam)
