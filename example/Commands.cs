@@ -18,7 +18,10 @@ public static partial class Commands
         string arg = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
         if (verb == "quit")
         {
-            engine.Run(() => Application.Quit());
+            // a client leaves the game's own way; a server has no connection to close
+            engine.Run(() => GameObject.Find("ZMNetworkManager").GetComponent<ZMNetworkManager>().SendDisconnect());
+            if (!engine.QuitRequested)
+                engine.Run(() => Application.Quit());
             return null;
         }
         if (verb == "screen")

@@ -382,6 +382,30 @@ public class BattleTests
     }
 
     [Fact]
+    public void AfterAKickOffInBattleALoginAgainReturnsFromTheNextBattleToTheLobby()
+    {
+        using (World w = new World(3))
+        {
+            StartBattle(w);
+            w.Until(() => w.Shows(w.Clients[2], "LoginPanel"), 10, "a third login panel");
+            Do(w, w.Clients[2], "login alice pw");
+            w.Until(() => w.Shows(w.A, "LoginPanel") && w.Shows(w.A, "Your account was logged in from another device"), 10, "the kick-off");
+            w.Until(() => w.Shows(w.B, "LobbyPanel"), 15, "bob's lobby");
+
+            w.Login(w.A, "alice");
+            Do(w, w.A, "ready");
+            Do(w, w.B, "ready");
+            w.Until(() => Spawned(w.A) && Spawned(w.B), 10, "both aircraft on both clients");
+            Do(w, w.B, "quit");
+            w.Clients[1].Dispose();
+            w.Clients[1] = null;
+            w.Until(() => w.Shows(w.A, "xpGainText: +40"), 15, "alice's win");
+            w.Until(() => w.Shows(w.A, "LobbyPanel"), 5, "the lobby");
+            Assert.DoesNotContain("LoginPanel", w.Screen(w.A));
+        }
+    }
+
+    [Fact]
     public void EachScenePlaysAMusicFromItsListAndTheOceanTextureOffsetsMove()
     {
         using (World w = new World())

@@ -79,18 +79,24 @@ public class MatchTests
         }
     }
 
-    [Fact]
-    public void ARoomerWhoLeavesWhileLoadingDoesNotHoldTheOthersBack()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    public void ARoomerWhoLeavesWhileLoadingFallsAtSpawnAndTheOtherWins(int leaver)
     {
         using (World w = new World(2))
         {
             LogInBoth(w);
             w.Do(w.A, "ready");
             w.Do(w.B, "ready");
-            w.Until(() => w.Shows(w.B, "LoadingPanel"), 10, "loading");
-            w.B.Dispose();
-            w.Clients[1] = null;
-            w.Until(() => InBattle(w.A), 10, "battle without the leaver");
+            w.Until(() => w.Shows(w.A, "LoadingPanel") && w.Shows(w.B, "LoadingPanel"), 10, "loading");
+            w.Clients[leaver].Dispose();
+            w.Clients[leaver] = null;
+            Engine other = w.Clients[1 - leaver];
+            w.Until(() => InBattle(other), 10, "battle without the leaver");
+            w.Until(() => w.Shows(other, "LobbyPanel"), 15, "the lobby after the win");
+            Assert.Contains("xpGainText: +40", w.Screen(other));
+            Assert.Empty(other.Errors);
         }
     }
 }

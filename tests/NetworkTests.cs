@@ -1,3 +1,4 @@
+using UnityEngine.Hosting;
 using UnityEngine.UI;
 using Xunit;
 
@@ -105,10 +106,14 @@ public class NetworkTests
             w.Do(w.A, "exchange 5");
             w.Until(() => w.Shows(w.A, "ptText: 5"), 10, "exchange");
 
-            w.A.Dispose();
+            // quit disconnects by itself: the quit engine is no longer stepped, nor disposed before the check
+            Engine quit = w.A;
+            w.Do(quit, "quit");
+            Assert.True(quit.QuitRequested);
             w.Clients[0] = null;
             w.Step(30);
             w.RestartServer();
+            quit.Dispose();
 
             w.Clients[0] = w.Start("127.0.0.3", "other");
             w.Login(w.A, "erin");

@@ -991,6 +991,7 @@ public class ZMNetworkManager : MonoBehaviour
             }
             else if (info.result == 0)
             {
+                isKickedOff = false;
                 curAccountID = info.id;
                 curCharacter = info.character;
                 curCurrency = info.currency;
@@ -1012,6 +1013,7 @@ public class ZMNetworkManager : MonoBehaviour
             }
             else if (info.result == 1)
             {
+                isKickedOff = false;
                 curAccountID = info.id;
                 curCharacter = info.character;
                 curCurrency = info.currency;

@@ -283,7 +283,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
         internal bool dontDestroyOnLoad;
-        internal bool awoken;
         private readonly Transform transformValue;
 
         public string tag = "Untagged";

@@ -171,7 +171,7 @@ public class PlayerHP : MonoBehaviour
     #region Unity Function
 
     // Use this for initialization
-    void Start ()
+    void Awake ()
     {
         GameObject netWorkManager = GameObject.Find("ZMNetworkManager");
 
