@@ -49,6 +49,16 @@ public class MatchTests
             LogInBoth(w);
             w.Do(w.A, "ready");
             w.Until(() => w.Shows(w.A, "BattleButton"), 10, "battle button");
+
+            // Unready and battle tapped at once: the server has left A's room, so no one is sent to battle.
+            w.Do(w.A, "ready");
+            w.Do(w.A, "battle");
+            w.Until(() => w.Get<Text>(w.A, "mainBtnText").text == "Ready", 10, "ready button");
+            w.Step(30);
+            Assert.False(w.Shows(w.A, "LoadingPanel") || w.Shows(w.B, "LoadingPanel") || InBattle(w.A) || InBattle(w.B));
+
+            w.Do(w.A, "ready");
+            w.Until(() => w.Shows(w.A, "BattleButton"), 10, "battle button");
             w.Do(w.A, "battle");
             w.Until(() => InBattle(w.A), 10, "battle scene");
             Assert.False(InBattle(w.B));

@@ -1279,7 +1279,8 @@ public class ZMNetworkManager : MonoBehaviour
     {
         if (isRunningAsServer)
         {
-            BattleBegin(conns[index].room, info.sceneIndex);
+            if (conns[index].room >= 0)
+                BattleBegin(conns[index].room, info.sceneIndex);
         }
         else
         {
