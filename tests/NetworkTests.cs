@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.Hosting;
 using UnityEngine.UI;
 using Xunit;
@@ -56,6 +57,14 @@ public class NetworkTests
 
             w.Do(w.A, "login bob right");
             w.Until(() => w.Shows(w.A, "LobbyPanel"), 10, "lobby");
+
+            // The server keeps a salted hash, not the password; one saved in plain before that still logs in, and is hashed then.
+            Assert.NotEqual("right", w.Server.Run(() => PlayerPrefs.GetString("bob_password")));
+            w.Server.Run(() => PlayerPrefs.SetString("old_password", "plain"));
+            w.Do(w.A, "logout");
+            w.Do(w.A, "confirm");
+            w.Login(w.A, "old", "plain");
+            Assert.NotEqual("plain", w.Server.Run(() => PlayerPrefs.GetString("old_password")));
         }
     }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -50,7 +51,7 @@ public class ZMNetworkManager : MonoBehaviour
         {
             if (!PlayerPrefs.HasKey(aid + akey))
             {
-                PlayerPrefs.SetString(aid + akey, apw);
+                SetPassword(aid + akey, apw);
             }
             if (!PlayerPrefs.HasKey(aid + acharacter))
             {
@@ -142,6 +143,35 @@ public class ZMNetworkManager : MonoBehaviour
             room = -1;
             isBattleLoadReady = false;
             isInBattle = false;
+        }
+
+        // A password is kept as a salted hash, its salt under the same key + "Salt"; one saved in plain before that is hashed at its next login
+        public static void SetPassword(string key, string pw)
+        {
+            byte[] salt = new byte[16];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(salt);
+            }
+            PlayerPrefs.SetString(key + "Salt", Convert.ToBase64String(salt));
+            PlayerPrefs.SetString(key, HashPassword(pw, salt));
+        }
+
+        public static bool CheckPassword(string key, string pw)
+        {
+            if (!PlayerPrefs.HasKey(key + "Salt") && string.Equals(PlayerPrefs.GetString(key), pw))
+            {
+                SetPassword(key, pw);
+            }
+            return PlayerPrefs.HasKey(key + "Salt") && string.Equals(PlayerPrefs.GetString(key), HashPassword(pw, Convert.FromBase64String(PlayerPrefs.GetString(key + "Salt"))));
+        }
+
+        private static string HashPassword(string pw, byte[] salt)
+        {
+            using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(pw, salt, 10000, HashAlgorithmName.SHA256))
+            {
+                return Convert.ToBase64String(kdf.GetBytes(32));
+            }
         }
 
         public void SetAmmoPossession(int index)
@@ -942,7 +972,7 @@ public class ZMNetworkManager : MonoBehaviour
             info.result = -1;
             if (PlayerPrefs.HasKey(info.id + accountKey))
             {
-                if (string.Equals(PlayerPrefs.GetString(info.id + accountKey), info.pw))
+                if (Conn.CheckPassword(info.id + accountKey, info.pw))
                 {
                     if (KickOff(info.id, dataSize, index))
                     {
