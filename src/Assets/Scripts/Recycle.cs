@@ -22,6 +22,7 @@ public class Recycle : MonoBehaviour {
     }//SetRecycle
 
     void DoRecycle() {
-        poolingManager.DestroyPM(gameObject);
+        if (poolingManager != null) poolingManager.DestroyPM(gameObject);
+        else Destroy(gameObject);
     }//DoRecycle
 }//Recycle

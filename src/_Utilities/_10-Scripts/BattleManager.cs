@@ -463,12 +463,9 @@ public class BattleManager : MonoBehaviour
         if (minionHP != null)
         {
             GameObject localGo = GameObject.Find(zmNetworkManager.GetLocalPlayerID());
-            if (localGo == null) return;
-
-            PlayerAttack playerAttack = localGo.GetComponent<PlayerAttack>();
-            if (playerAttack == null) return;
-
-            minionHP.InitHP((AmmoType)ms.type, ms.ammoRotY, centerTrans.position, ammoCount++, minionCount, this, poolingManager);
+            PlayerAttack playerAttack = localGo != null ? localGo.GetComponent<PlayerAttack>() : null;
+            if (playerAttack != null)
+                minionHP.InitHP((AmmoType)ms.type, ms.ammoRotY, centerTrans.position, ammoCount++, minionCount, this, poolingManager);
         }
 
         MinionAI minionAI = minion.GetComponent<MinionAI>();
