@@ -146,7 +146,7 @@ public class ZMNetworkManager : MonoBehaviour
         }
 
         // A password is kept as a salted hash, its salt under the same key + "Salt"; one saved in plain before that is hashed at its next login
-        public static void SetPassword(string key, string pw)
+        private static void SetPassword(string key, string pw)
         {
             byte[] salt = new byte[16];
             using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
@@ -159,11 +159,14 @@ public class ZMNetworkManager : MonoBehaviour
 
         public static bool CheckPassword(string key, string pw)
         {
-            if (!PlayerPrefs.HasKey(key + "Salt") && string.Equals(PlayerPrefs.GetString(key), pw))
+            if (!PlayerPrefs.HasKey(key + "Salt"))
             {
+                if (!string.Equals(PlayerPrefs.GetString(key), pw))
+                    return false;
                 SetPassword(key, pw);
+                return true;
             }
-            return PlayerPrefs.HasKey(key + "Salt") && string.Equals(PlayerPrefs.GetString(key), HashPassword(pw, Convert.FromBase64String(PlayerPrefs.GetString(key + "Salt"))));
+            return string.Equals(PlayerPrefs.GetString(key), HashPassword(pw, Convert.FromBase64String(PlayerPrefs.GetString(key + "Salt"))));
         }
 
         private static string HashPassword(string pw, byte[] salt)
