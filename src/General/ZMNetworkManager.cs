@@ -707,7 +707,7 @@ public class ZMNetworkManager : MonoBehaviour
 
     private void UpdateReceive()
     {
-        NetworkEventType recNetEvent = NetworkTransport.Receive(out int recHostID, out int connectionID, out int channelID, maximumBuffer, maximumBufferSize, out int dataSize, out byte error);
+        NetworkEventType recNetEvent = NetworkTransport.Receive(out int recHostID, out int recConnectionID, out int channelID, maximumBuffer, maximumBufferSize, out int dataSize, out byte error);
 
         switch (recNetEvent)
         {
@@ -726,7 +726,7 @@ public class ZMNetworkManager : MonoBehaviour
                     }
 
                     // Adding a new connection
-                    conns[curIndex].Init(connectionID);
+                    conns[curIndex].Init(recConnectionID);
 
                     Debug.Log("Incoming connection event received");
                 }
@@ -739,7 +739,7 @@ public class ZMNetworkManager : MonoBehaviour
             case NetworkEventType.DataEvent:
                 if (isRunningAsServer)
                 {
-                    int curIndex = GetConnection(connectionID);
+                    int curIndex = GetConnection(recConnectionID);
                     if (curIndex >= 0)
                     {
                         ParseNetworkMsg(dataSize, curIndex);
@@ -756,7 +756,7 @@ public class ZMNetworkManager : MonoBehaviour
             case NetworkEventType.DisconnectEvent:
                 if (isRunningAsServer)
                 {
-                    int curIndex = GetConnection(connectionID);
+                    int curIndex = GetConnection(recConnectionID);
                     if (curIndex >= 0)
                     {
                         string conAccountID = conns[curIndex].accountID;
@@ -770,7 +770,7 @@ public class ZMNetworkManager : MonoBehaviour
                 }
                 else
                 {
-                    this.connectionID = 0;
+                    connectionID = 0;
                 }
                 break;
         }
@@ -1177,18 +1177,18 @@ public class ZMNetworkManager : MonoBehaviour
                     }
                 }
 
-                bool isNeedNewRoom = false;
+                bool isRoomFound = false;
                 foreach (KeyValuePair<int, int> pair in matchLib)
                 {
                     if (pair.Value < maxRoomPlayers)
                     {
                         conns[index].room = pair.Key;
-                        isNeedNewRoom = true;
+                        isRoomFound = true;
                         break;
                     }
                 }
 
-                if (!isNeedNewRoom)
+                if (!isRoomFound)
                 {
                     int roomIndex = 0;
                     while (matchLib.ContainsKey(roomIndex))
@@ -1201,7 +1201,7 @@ public class ZMNetworkManager : MonoBehaviour
 
                 conns[index].character = info.character;
                 conns[index].ammoOutfit = info.ammoOf;
-                int amount = isNeedNewRoom ? matchLib[conns[index].room] + 1 : 1;
+                int amount = isRoomFound ? matchLib[conns[index].room] + 1 : 1;
 
                 if (amount < maxRoomPlayers)
                 {
@@ -1481,7 +1481,7 @@ public class ZMNetworkManager : MonoBehaviour
         }
     }
 
-    private void MsgMotion(UnitMotion pm, int dataSize, int index)
+    private void MsgMotion(UnitMotion motion, int dataSize, int index)
     {
         if (isRunningAsServer)
         {
@@ -1496,14 +1496,14 @@ public class ZMNetworkManager : MonoBehaviour
                     continue;
                 }
 
-                if (players[i].playerTrans != null && string.Equals(players[i].playerTrans.name, pm.accountID))
+                if (players[i].playerTrans != null && string.Equals(players[i].playerTrans.name, motion.accountID))
                 {
-                    if (!CheckLocalPlayer(pm.accountID))
+                    if (!CheckLocalPlayer(motion.accountID))
                     {
                         Vector3 curPos = Vector3.zero;
                         Vector3 curRot = Vector3.zero;
-                        curPos.Set(pm.posX, pm.posY, pm.posZ);
-                        curRot.Set(pm.rotX, pm.rotY, pm.rotZ);
+                        curPos.Set(motion.posX, motion.posY, motion.posZ);
+                        curRot.Set(motion.rotX, motion.rotY, motion.rotZ);
                         ForecastMotion(i, curPos, curRot);
                         break;
                     }
@@ -1882,8 +1882,7 @@ public class ZMNetworkManager : MonoBehaviour
                     bool isOwned = false;
                     if (info.index < conns[index].ammoPossession.Length)
                     {
-                        char curPoss = conns[index].ammoPossession[info.index];
-                        isOwned = int.Parse(curPoss.ToString()) == 1;
+                        isOwned = int.Parse(conns[index].ammoPossession[info.index].ToString()) == 1;
                     }
 
                     if (isOwned)
@@ -1920,8 +1919,7 @@ public class ZMNetworkManager : MonoBehaviour
                     bool isOwned = false;
                     if (info.index < conns[index].aircraftPossession.Length)
                     {
-                        int curPoss = int.Parse(conns[index].aircraftPossession[info.index].ToString());
-                        isOwned = curPoss == 1;
+                        isOwned = int.Parse(conns[index].aircraftPossession[info.index].ToString()) == 1;
                     }
 
                     if (isOwned)
@@ -2503,7 +2501,7 @@ public class ZMNetworkManager : MonoBehaviour
     public void SendMinion(int index, MinionMultiSpawn[] mmss, bool isPlayerMinion)
     {
         MinionInfo info = new MinionInfo();
-        info.accountID = isPlayerMinion ? curAccountID : info.accountID;
+        info.accountID = isPlayerMinion ? curAccountID : null;
         info.minionGroupIndex = index;
         info.minionMultiSpawns = mmss;
 
@@ -2575,19 +2573,19 @@ public class ZMNetworkManager : MonoBehaviour
         SendNetworkMsg(NetworkMsgType.MINION_DIE, info, connectionID, channelInfos[0].channelID, regularBufferSize);
     }
 
-    public void SendHealing(string text)
+    public void SendHealing(string bondName)
     {
         HealInfo info = new HealInfo();
         info.accountID = curAccountID;
-        info.name = text;
+        info.name = bondName;
 
         SendNetworkMsg(NetworkMsgType.HEALING, info, connectionID, channelInfos[0].channelID, regularBufferSize);
     }
-    public void SendCancelHealing(string text, bool isCheckHP)
+    public void SendCancelHealing(string bondName, bool isCheckHP)
     {
         HealInfo info = new HealInfo();
         info.accountID = curAccountID;
-        info.name = text;
+        info.name = bondName;
         info.isCheckHP = isCheckHP;
 
         SendNetworkMsg(NetworkMsgType.CANCEL_HEALING, info, connectionID, channelInfos[0].channelID, regularBufferSize);
@@ -2632,8 +2630,8 @@ public class ZMNetworkManager : MonoBehaviour
 
     private void ForecastMotion(int i, Vector3 curPos, Vector3 curRot)
     {
-        float curFraction = Time.time - players[i].lastForecastTime;
-        if (curFraction < 0.15f && players[i].forecastPos != Vector3.zero)
+        float elapsed = Time.time - players[i].lastForecastTime;
+        if (elapsed < 0.15f && players[i].forecastPos != Vector3.zero)
         {
             players[i].forecastPos = 2f * (curPos - players[i].lastPos) + players[i].lastPos;
             players[i].forecastRot = 2f * (curRot - players[i].lastRot) + players[i].lastRot;
@@ -2646,7 +2644,7 @@ public class ZMNetworkManager : MonoBehaviour
 
         players[i].lastPos = curPos;
         players[i].lastRot = curRot;
-        players[i].interval = curFraction;
+        players[i].interval = elapsed;
         players[i].lastForecastTime = Time.time;
     }
 
@@ -2805,14 +2803,14 @@ public class ZMNetworkManager : MonoBehaviour
                 if (int.Parse(curAmmoOutfit[i].ToString()) == 1)
                 {
                     curAmmoOutfit = curAmmoOutfit.Remove(i, 1);
-                    curAmmoOutfit = curAmmoOutfit.Insert(i, 0.ToString());
+                    curAmmoOutfit = curAmmoOutfit.Insert(i, "0");
                     goalAmt--;
                 }
             }
         }
 
         curAmmoOutfit = curAmmoOutfit.Remove(index, 1);
-        curAmmoOutfit = curAmmoOutfit.Insert(index, !isOutfit ? 1.ToString() : 0.ToString());
+        curAmmoOutfit = curAmmoOutfit.Insert(index, isOutfit ? "0" : "1");
     }
 
     public int GetAmmoOutfittedAmount()
