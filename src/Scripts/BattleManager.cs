@@ -157,23 +157,23 @@ public class BattleManager : MonoBehaviour
         }
     }
 
-    private void InitCharacter(string characterName, int character, int i)
+    private void InitCharacter(string characterName, int character, int playerIndex)
     {
         if (character >= characterPrefabs.Length) return;
         
-        if (i >= spawnPointTrans.Length) return;
+        if (playerIndex >= spawnPointTrans.Length) return;
 
-        GameObject go = poolingManager.InstantiatePM(characterPrefabs[character].name, spawnPointTrans[i].position, spawnPointTrans[i].rotation);
+        GameObject go = poolingManager.InstantiatePM(characterPrefabs[character].name, spawnPointTrans[playerIndex].position, spawnPointTrans[playerIndex].rotation);
         if (go == null) return;
 
         go.name = characterName;
 
         ZMNetworkManager.Player[] players = zmNetworkManager.GetPlayers();
-        if (players[i].IsNullPlayer()) return;
+        if (players[playerIndex].IsNullPlayer()) return;
 
-        players[i].playerTrans = go.transform;
+        players[playerIndex].playerTrans = go.transform;
 
-        if (players[i].isLeave)
+        if (players[playerIndex].isLeave)
         {
             PlayerHP playerHP = go.GetComponent<PlayerHP>();
             if (playerHP == null)
@@ -266,8 +266,7 @@ public class BattleManager : MonoBehaviour
         GameObject go = GameObject.Find(bossName);
         if (go == null) return;
 
-        GameObject showOffFX;
-        showOffFX = poolingManager.InstantiatePM(bossShowOffFX.name, go.transform.position, go.transform.rotation, go.transform);
+        GameObject showOffFX = poolingManager.InstantiatePM(bossShowOffFX.name, go.transform.position, go.transform.rotation, go.transform);
 
         if (showOffFX != null)
         {
@@ -306,9 +305,9 @@ public class BattleManager : MonoBehaviour
         PlayerHP playerHP = bossGo.GetComponent<PlayerHP>();
         if (playerHP != null && playerHP.CurLowHPFX != null)
         {
-            Recycle showOffFX = playerHP.CurLowHPFX.GetComponent<Recycle>();
-            if (showOffFX != null)
-                showOffFX.SetRecycle();
+            Recycle lowHPFXRecycle = playerHP.CurLowHPFX.GetComponent<Recycle>();
+            if (lowHPFXRecycle != null)
+                lowHPFXRecycle.SetRecycle();
             playerHP.CurLowHPFX = null;
         }
 
@@ -318,8 +317,6 @@ public class BattleManager : MonoBehaviour
 
         bossGo.tag = "Boss";
         bossGo.layer = LayerMask.NameToLayer("Boss");
-
-        PlayerAttack playerAttack;
 
         if (zmNetworkManager.CheckLocalPlayer(determinedBossName))
         {
@@ -338,7 +335,7 @@ public class BattleManager : MonoBehaviour
                 zmNetworkManager.SendHP(playerHP.CurHP);
             }
 
-            playerAttack = bossGo.GetComponent<PlayerAttack>();
+            PlayerAttack playerAttack = bossGo.GetComponent<PlayerAttack>();
             if (playerAttack != null)
                 playerAttack.SetBossAmmo();
 
@@ -613,8 +610,8 @@ public class BattleManager : MonoBehaviour
         int playerCount = 0;
         bool haveBoss = false;
 
-        string strP = "Player";
-        string strB = "Boss";
+        string playerTag = "Player";
+        string bossTag = "Boss";
 
         ZMNetworkManager.Player[] players = zmNetworkManager.GetPlayers();
 
@@ -622,9 +619,9 @@ public class BattleManager : MonoBehaviour
         {
             if (players[i].IsNullPlayer() || players[i].playerTrans == null || !players[i].playerTrans.gameObject.activeSelf) continue;
 
-            if (players[i].playerTrans.CompareTag(strP))
+            if (players[i].playerTrans.CompareTag(playerTag))
                 playerCount++;
-            else if (!haveBoss && players[i].playerTrans.CompareTag(strB))
+            else if (!haveBoss && players[i].playerTrans.CompareTag(bossTag))
                 haveBoss = true;
         }
 

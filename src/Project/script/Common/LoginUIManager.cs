@@ -242,29 +242,29 @@ public class LoginUIManager : MonoBehaviour
         }
     }
 
-    // Functions to check the Zombie e-Net Manager
+    // Functions to check the ZMNetworkManager
     bool CheckZMNetworkManagerExist()
     {
-        bool isEqualTag = false;
+        bool isReplaced = false;
 
-        GameObject[] zmnm = GameObject.FindGameObjectsWithTag("ZMNetwork");
-        if (zmnm.Length == 1)
-            return isEqualTag;
+        GameObject[] zmNetworkObjs = GameObject.FindGameObjectsWithTag("ZMNetwork");
+        if (zmNetworkObjs.Length == 1)
+            return isReplaced;
 
-        for (int i = 0; i < zmnm.Length; i++)
+        for (int i = 0; i < zmNetworkObjs.Length; i++)
         {
-            ZMNetworkManager tempZN = zmnm[i].GetComponent<ZMNetworkManager>();
-            if (tempZN == null)
+            ZMNetworkManager existingManager = zmNetworkObjs[i].GetComponent<ZMNetworkManager>();
+            if (existingManager == null)
                 continue;
-            if (tempZN == zmNetworkManager)
+            if (existingManager == zmNetworkManager)
                 continue;
             Destroy(zmNetworkManager.gameObject);
-            zmNetworkManager = tempZN;
-            isEqualTag = true;
+            zmNetworkManager = existingManager;
+            isReplaced = true;
             break;
         }
 
-        return isEqualTag;
+        return isReplaced;
     }
 
     // An access function to control the message animation
@@ -305,7 +305,7 @@ public class LoginUIManager : MonoBehaviour
         msgAnim.SetBool(msgAnimParamText, false);
     }
 
-    // An access function to control the login moudle
+    // An access function to control the login module
     public void SetLogin(bool isShow, bool isClearText = false)
     {
         if(!isShow)
@@ -324,7 +324,7 @@ public class LoginUIManager : MonoBehaviour
         }      
     }
 
-    // An access fucntion to control lobby module
+    // An access function to control lobby module
     public void SetLobby(bool isShow)
     {
         if (!isShow)
@@ -350,11 +350,11 @@ public class LoginUIManager : MonoBehaviour
         if (zmNetworkManager == null)
             return;
 
-        int currentTag = zmNetworkManager.GetLocalCharacter();
+        int currentCharacter = zmNetworkManager.GetLocalCharacter();
         for (int i = 0; i < displayCrafts.Length; i++)
         {
-            displayCrafts[i].displayCraft.SetActive(i == currentTag);
-            if (i == currentTag)
+            displayCrafts[i].displayCraft.SetActive(i == currentCharacter);
+            if (i == currentCharacter)
             {
                 displayName.text = displayCrafts[i].name;
                 dpsSlider.value = displayCrafts[i].dps;
@@ -372,7 +372,7 @@ public class LoginUIManager : MonoBehaviour
                     }
                     else
                     {
-                        bool isPossession = zmNetworkManager.CheckAircraftPossession(currentTag);
+                        bool isPossession = zmNetworkManager.CheckAircraftPossession(currentCharacter);
                         lockedPanel.SetActive(false);
                         purchasePanelForAircraft.gameObject.SetActive(!isPossession);
                         mainBtn.interactable = isPossession;
@@ -380,14 +380,14 @@ public class LoginUIManager : MonoBehaviour
                         if(!isPossession)
                         {
                             bool isCurrency = zmNetworkManager.aircraftPricings[i].currencyPrice > 0;
-                            purchasePanelForAircraft.SetPurchasePanelForAircraft(currentTag, !isCurrency?zmNetworkManager.aircraftPricings[i].exchangePrice:zmNetworkManager.aircraftPricings[i].currencyPrice, isCurrency, !isCurrency?ptText.color:xpText.color);
+                            purchasePanelForAircraft.SetPurchasePanelForAircraft(currentCharacter, !isCurrency?zmNetworkManager.aircraftPricings[i].exchangePrice:zmNetworkManager.aircraftPricings[i].currencyPrice, isCurrency, !isCurrency?ptText.color:xpText.color);
                         }
                     }
                 }
             }
         }
-        previousBtn.interactable = (currentTag != 0);
-        nextBtn.interactable = (currentTag != displayCrafts.Length - 1);
+        previousBtn.interactable = (currentCharacter != 0);
+        nextBtn.interactable = (currentCharacter != displayCrafts.Length - 1);
     }
 
     public void SetAmmoDisplay(bool isShow)
@@ -436,9 +436,9 @@ public class LoginUIManager : MonoBehaviour
         {
             mainBtnText.text = readyText;
             logoutBtn.interactable = true;
-            int currentTag = zmNetworkManager.GetLocalCharacter();
-            previousBtn.interactable = (currentTag != 0);
-            nextBtn.interactable = (currentTag != displayCrafts.Length - 1);
+            int currentCharacter = zmNetworkManager.GetLocalCharacter();
+            previousBtn.interactable = (currentCharacter != 0);
+            nextBtn.interactable = (currentCharacter != displayCrafts.Length - 1);
             ammoDisplayBtn.interactable = true;
             if (battleBtn.gameObject.activeSelf)
                 battleBtn.gameObject.SetActive(false);
@@ -539,29 +539,27 @@ public class LoginUIManager : MonoBehaviour
 
     public void SetAmmoPurchaseForMessager(int index)
     {
-        int temp = index;
-        if (temp < zmNetworkManager.ammoPricings.Length)
+        if (index < zmNetworkManager.ammoPricings.Length)
         {
-            string currencyText = zmNetworkManager.ammoPricings[temp].currencyPrice <= 0 ? string.Empty : zmNetworkManager.ammoPricings[temp].currencyPrice + "xp";
-            string andText = zmNetworkManager.ammoPricings[temp].currencyPrice <= 0 || zmNetworkManager.ammoPricings[temp].exchangePrice <= 0 ? string.Empty : " or ";
-            string exchangeText = zmNetworkManager.ammoPricings[temp].exchangePrice <= 0 ? string.Empty : zmNetworkManager.ammoPricings[temp].exchangePrice + "pt";
+            string currencyText = zmNetworkManager.ammoPricings[index].currencyPrice <= 0 ? string.Empty : zmNetworkManager.ammoPricings[index].currencyPrice + "xp";
+            string andText = zmNetworkManager.ammoPricings[index].currencyPrice <= 0 || zmNetworkManager.ammoPricings[index].exchangePrice <= 0 ? string.Empty : " or ";
+            string exchangeText = zmNetworkManager.ammoPricings[index].exchangePrice <= 0 ? string.Empty : zmNetworkManager.ammoPricings[index].exchangePrice + "pt";
             string priceText = currencyText + andText + exchangeText;
 
-            messager.SetMessager(MessagerType.PURCHASE_AMMO, messager. messagerTexts[0] + zmNetworkManager.ammoPricings[temp].name, string.Format(messager.messagerTexts[1], priceText), index, -1, -1);
+            messager.SetMessager(MessagerType.PURCHASE_AMMO, messager.messagerTexts[0] + zmNetworkManager.ammoPricings[index].name, string.Format(messager.messagerTexts[1], priceText), index, -1, -1);
         }
     }
 
     public void SetAircraftPurchaseForMessager(int index)
     {
-        int temp = index;
-        if (temp < zmNetworkManager.aircraftPricings.Length)
+        if (index < zmNetworkManager.aircraftPricings.Length)
         {
-            string currencyText = zmNetworkManager.aircraftPricings[temp].currencyPrice <= 0 ? string.Empty : zmNetworkManager.aircraftPricings[temp].currencyPrice + "xp";
-            string andText = zmNetworkManager.aircraftPricings[temp].currencyPrice <= 0 || zmNetworkManager.aircraftPricings[temp].exchangePrice <= 0 ? string.Empty : " or ";
-            string exchangeText = zmNetworkManager.aircraftPricings[temp].exchangePrice <= 0 ? string.Empty : zmNetworkManager.aircraftPricings[temp].exchangePrice + "pt";
+            string currencyText = zmNetworkManager.aircraftPricings[index].currencyPrice <= 0 ? string.Empty : zmNetworkManager.aircraftPricings[index].currencyPrice + "xp";
+            string andText = zmNetworkManager.aircraftPricings[index].currencyPrice <= 0 || zmNetworkManager.aircraftPricings[index].exchangePrice <= 0 ? string.Empty : " or ";
+            string exchangeText = zmNetworkManager.aircraftPricings[index].exchangePrice <= 0 ? string.Empty : zmNetworkManager.aircraftPricings[index].exchangePrice + "pt";
             string priceText = currencyText + andText + exchangeText;
 
-            messager.SetMessager(MessagerType.PURCHASE_AIRCRAFT, zmNetworkManager.aircraftPricings[temp].name, string.Format(messager.messagerTexts[1], priceText), -1, index, -1);
+            messager.SetMessager(MessagerType.PURCHASE_AIRCRAFT, zmNetworkManager.aircraftPricings[index].name, string.Format(messager.messagerTexts[1], priceText), -1, index, -1);
         }
     }
      
@@ -598,27 +596,26 @@ public class LoginUIManager : MonoBehaviour
 
     public bool CheckSetAmmoSlotPurchaseForMessager()
     {
-        int verify = zmNetworkManager.CurAmmoSlot;
-        if (zmNetworkManager.IsAmmoSlotPurchaseMessager || zmNetworkManager.GetAmmoOutfittedAmount() < verify ||  verify >= zmNetworkManager.ammoSlotPricings.Length)
+        int ammoSlot = zmNetworkManager.CurAmmoSlot;
+        if (zmNetworkManager.IsAmmoSlotPurchaseMessager || zmNetworkManager.GetAmmoOutfittedAmount() < ammoSlot ||  ammoSlot >= zmNetworkManager.ammoSlotPricings.Length)
             return false;
-        string currencyText = zmNetworkManager.ammoSlotPricings[verify].currencyPrice <= 0 ? string.Empty : zmNetworkManager.ammoSlotPricings[verify].currencyPrice + "xp";
-        string andText = zmNetworkManager.ammoSlotPricings[verify].currencyPrice <= 0 || zmNetworkManager.ammoSlotPricings[verify].exchangePrice <= 0 ? string.Empty : " or ";
-        string exchangeText = zmNetworkManager.ammoSlotPricings[verify].exchangePrice <= 0 ? string.Empty : zmNetworkManager.ammoSlotPricings[verify].exchangePrice + "pt";
+        string currencyText = zmNetworkManager.ammoSlotPricings[ammoSlot].currencyPrice <= 0 ? string.Empty : zmNetworkManager.ammoSlotPricings[ammoSlot].currencyPrice + "xp";
+        string andText = zmNetworkManager.ammoSlotPricings[ammoSlot].currencyPrice <= 0 || zmNetworkManager.ammoSlotPricings[ammoSlot].exchangePrice <= 0 ? string.Empty : " or ";
+        string exchangeText = zmNetworkManager.ammoSlotPricings[ammoSlot].exchangePrice <= 0 ? string.Empty : zmNetworkManager.ammoSlotPricings[ammoSlot].exchangePrice + "pt";
         string priceText = currencyText + andText + exchangeText;
-        messager.SetMessager(MessagerType.PURCHASE_SLOT, zmNetworkManager.ammoSlotPricings[verify].name, string.Format(messager.messagerTexts[1], priceText), -1, -1, verify);
+        messager.SetMessager(MessagerType.PURCHASE_SLOT, zmNetworkManager.ammoSlotPricings[ammoSlot].name, string.Format(messager.messagerTexts[1], priceText), -1, -1, ammoSlot);
         zmNetworkManager.IsAmmoSlotPurchaseMessager = true;
         return true;
     }
 
     public void SetAmmoAutoOutfit(int autoOutfitIndex)
     {
-        int temp = autoOutfitIndex;
-        if (temp >= purchasePanelsForAmmo.Length)
+        if (autoOutfitIndex >= purchasePanelsForAmmo.Length)
             return;
-        bool isPossession = zmNetworkManager.CheckAmmoPossession(temp);
-        bool isOutfit = zmNetworkManager.CheckAmmoOutfitted(temp);
-        bool isCurrency = zmNetworkManager.ammoPricings[temp].currencyPrice > 0;
-        purchasePanelsForAmmo[temp].SetPurchasePanelForAmmo(temp, zmNetworkManager.ammoPricings[temp].name, !isCurrency ? zmNetworkManager.ammoPricings[temp].exchangePrice : zmNetworkManager.ammoPricings[temp].currencyPrice, isCurrency, !isCurrency ? ptText.color : xpText.color, isPossession, isOutfit);
-        purchasePanelsForAmmo[temp].SetAutoOutfit();
+        bool isPossession = zmNetworkManager.CheckAmmoPossession(autoOutfitIndex);
+        bool isOutfit = zmNetworkManager.CheckAmmoOutfitted(autoOutfitIndex);
+        bool isCurrency = zmNetworkManager.ammoPricings[autoOutfitIndex].currencyPrice > 0;
+        purchasePanelsForAmmo[autoOutfitIndex].SetPurchasePanelForAmmo(autoOutfitIndex, zmNetworkManager.ammoPricings[autoOutfitIndex].name, !isCurrency ? zmNetworkManager.ammoPricings[autoOutfitIndex].exchangePrice : zmNetworkManager.ammoPricings[autoOutfitIndex].currencyPrice, isCurrency, !isCurrency ? ptText.color : xpText.color, isPossession, isOutfit);
+        purchasePanelsForAmmo[autoOutfitIndex].SetAutoOutfit();
     }
 }

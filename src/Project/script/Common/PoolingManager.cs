@@ -85,8 +85,7 @@ public class PoolingManager : MonoBehaviour
         for (int i = 0; i < poolingItems.Length; i++)
             if (string.Equals(poolingItems[i].prefab.name, itemType) && itemType.Contains(poolingItems[i].prefab.name))
             {
-                int j = 0;
-                for (j = 0; j < pooledItems[i].Count; j++)
+                for (int j = 0; j < pooledItems[i].Count; j++)
                     if (!pooledItems[i][j].activeInHierarchy)
                         return pooledItems[i][j];
 
