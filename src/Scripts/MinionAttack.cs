@@ -222,7 +222,7 @@ public class MinionAttack : MonoBehaviour
             {
                 if(ammoAttrs[i].rank==ammoManager.ammoCfgs[i].ammoLevels.Length)
                 {
-                    UnityEngine.Debug.Log("Ammo is full. AmmoType is: " + at);
+                    Debug.Log("Ammo is full. AmmoType is: " + at);
                     return;
                 }
 
@@ -302,11 +302,9 @@ public class MinionAttack : MonoBehaviour
         }
     }
 
-    private void RegularAmmo(string ownerName, Vector3 syncPos, Vector3 syncRot, int index, int rank, int varHorizontal,
+    private void RegularAmmo(string ownerName, Vector3 syncPos, Vector3 syncRot, int ammoIndex, int rank, int varHorizontal,
                              int varVertical,int varAngle, string homingName)
     {
-        int ammoIndex = index;
-
         if(dummyMuzzle.IsChildOf(minionTrans))
         {
             dummyMuzzle.SetParent(null);
@@ -356,10 +354,10 @@ public class MinionAttack : MonoBehaviour
                 GameObject muzzleObj = poolingManager.InstantiatePM(ammoCfg.ammoLevels[rank - 1].muzzleFX.name, initPos, targetRotation);
                 if (muzzleObj != null)
                 {
-                    Recycle r = muzzleObj.GetComponent<Recycle>();
-                    if (r != null)
+                    Recycle recycle = muzzleObj.GetComponent<Recycle>();
+                    if (recycle != null)
                     {
-                        r.SetRecycle(poolingManager);
+                        recycle.SetRecycle(poolingManager);
                     }
                 }
             }
@@ -438,17 +436,17 @@ public class MinionAttack : MonoBehaviour
             return string.Empty;
         }
 
-        float SquareHomingDistance = float.MaxValue;
+        float squareHomingDistance = float.MaxValue;
         int nearestIndex = -1;
         Collider[] homingTargets = Physics.OverlapSphere(minionTrans.position, projectile.homingRadius, projectile.homingLayer.value);
         for (int j = 0; j < homingTargets.Length; j++)
         {
-            Vector3 vectorToHomingTraget = homingTargets[j].transform.position - minionTrans.position;
-            if (projectile.homingAngle == 360.0F || Vector3.Angle(minionTrans.forward, vectorToHomingTraget) <= (projectile.homingAngle * 0.5F))
+            Vector3 vectorToHomingTarget = homingTargets[j].transform.position - minionTrans.position;
+            if (projectile.homingAngle == 360.0F || Vector3.Angle(minionTrans.forward, vectorToHomingTarget) <= (projectile.homingAngle * 0.5F))
             {
-                if (vectorToHomingTraget.sqrMagnitude < SquareHomingDistance)
+                if (vectorToHomingTarget.sqrMagnitude < squareHomingDistance)
                 {
-                    SquareHomingDistance = vectorToHomingTraget.sqrMagnitude;
+                    squareHomingDistance = vectorToHomingTarget.sqrMagnitude;
                     nearestIndex = j;
                 }
             }

@@ -142,10 +142,10 @@ public class MinionHP : MonoBehaviour
         {
             battleManager.AmmoObjs.Add(droppingAmmo);
             droppingAmmo.name = ammoText + ammoIndex.ToString();
-            Ammo a = droppingAmmo.GetComponent<Ammo>();
-            if (a != null)
+            Ammo droppedAmmo = droppingAmmo.GetComponent<Ammo>();
+            if (droppedAmmo != null)
             {
-                a.InitAmmo(ammoType, centerPosition, ammoIndex, battleManager);
+                droppedAmmo.InitAmmo(ammoType, centerPosition, ammoIndex, battleManager);
             }
         }
     }

@@ -80,9 +80,9 @@ public class HealingBond : MonoBehaviour {
     }
 
     //Init
-    public void SetInit(Transform tf1,Transform tf2) {
-        fromTF = tf1;
-        toTF = tf2;
+    public void SetInit(Transform fromTrans,Transform toTrans) {
+        fromTF = fromTrans;
+        toTF = toTrans;
 
         StartHealingBond();
     }

@@ -54,9 +54,9 @@ public class Beam : MonoBehaviour
         line.SetPosition(1, hitPosition);
 
         // 빔 텍스쳐 설정
-        Quaternion quaternion = beamTrans.rotation;
-        quaternion.eulerAngles = -quaternion.eulerAngles;
-        beamImpact.transform.SetPositionAndRotation(hitPosition, quaternion);
+        Quaternion impactRotation = beamTrans.rotation;
+        impactRotation.eulerAngles = -impactRotation.eulerAngles;
+        beamImpact.transform.SetPositionAndRotation(hitPosition, impactRotation);
 
         float beamLength = Vector3.Distance(line.GetPosition(0), line.GetPosition(1));
         textureLength.Set(beamLength * textureLengthScale, 1f);

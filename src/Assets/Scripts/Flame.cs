@@ -44,9 +44,9 @@ public class Flame : MonoBehaviour
             }
             ResumeFlame();
         }
-        Vector3 forward = flameCollider.center;
-        forward.z = Mathf.Clamp(forward.z += speed * Time.deltaTime, defaultCenter.z, distance);
-        flameCollider.center = forward;
+        Vector3 movedCenter = flameCollider.center;
+        movedCenter.z = Mathf.Clamp(movedCenter.z + speed * Time.deltaTime, defaultCenter.z, distance);
+        flameCollider.center = movedCenter;
     }
     /** 화염 범위 초기화 */
     public void ResumeFlame()

@@ -17,9 +17,9 @@ public class ChatItem : MonoBehaviour {
         if (isMine) {
             text.fontStyle = FontStyle.Bold;
         }
-        int max = text.preferredWidth <= layoutElement.preferredWidth ? 1 : 1 + (int)text.preferredWidth / (int)layoutElement.preferredWidth;
+        int lineCount = text.preferredWidth <= layoutElement.preferredWidth ? 1 : 1 + (int)text.preferredWidth / (int)layoutElement.preferredWidth;
         Vector2 size = Vector2.zero;
-        size.Set(Mathf.Clamp(text.preferredWidth + widthOffset, 0, limitWidth), max * limitHeight);
+        size.Set(Mathf.Clamp(text.preferredWidth + widthOffset, 0, limitWidth), lineCount * limitHeight);
         (transform as RectTransform).sizeDelta = size;
     }//SetChatItem
 }//ChatItem
