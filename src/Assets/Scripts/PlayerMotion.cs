@@ -75,7 +75,7 @@ public class PlayerMotion : MonoBehaviour {
         playerAttack = GetComponent<PlayerAttack>();
         lookAtBoss = null;
         rigidBody = GetComponent<Rigidbody>();
-        lookAt = transform.forward * 1.0f + transform.position;
+        lookAt = transform.forward + transform.position;
         bossScale = Vector3.one;
         timer = 0f;
         isMoving = false;
@@ -150,7 +150,7 @@ public class PlayerMotion : MonoBehaviour {
         dummyLookAt.LookAt(lookAt);
         float diffRotationY = playerTrans.localEulerAngles.y - dummyLookAt.localEulerAngles.y;
         float diffAbs = Mathf.Abs(diffRotationY);
-        bool isPlusDirection = (diffRotationY < -180.0f || (diffRotationY >= 0.0f && diffRotationY < 180.0f)) ? true : false; //+ direction special condition
+        bool isPlusDirection = (diffRotationY < -180.0f || (diffRotationY >= 0.0f && diffRotationY < 180.0f)); //+ direction special condition
         UpdateBossRotationSpeed((diffAbs > 1.0f), isPlusDirection);
         float frameRotateMax = curRotationSpeed * Time.deltaTime;
         Vector3 rotateMove = Vector3.zero;

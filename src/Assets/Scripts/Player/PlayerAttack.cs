@@ -55,8 +55,7 @@ public class PlayerAttack : MonoBehaviour
         soloProjectiles = new GameObject[maxSoloProjectileAmount];
 
         // Load the particular ammo
-        bool isAmmoChanged = false;
-        AddAmmo(particularAmmoType, 1, out isAmmoChanged);
+        AddAmmo(particularAmmoType, 1, out _);
     }
 
     private void Update()
@@ -244,17 +243,15 @@ public class PlayerAttack : MonoBehaviour
 
     private void RegularAmmo(string ownerName, Vector3 syncPos, Vector3 syncRot, int index, int rank, int varHorizontal, int varVertical, int varAngle, string homingName)
     {
-        int i = index;
-
         // set muzzle transform
         if (dummyMuzzle.IsChildOf(playerTrans))
             dummyMuzzle.SetParent(null);
-        Quaternion quaternion = Quaternion.identity;
-        quaternion.eulerAngles = syncRot;
-        dummyMuzzle.SetPositionAndRotation(syncPos, quaternion);
+        Quaternion syncQuat = Quaternion.identity;
+        syncQuat.eulerAngles = syncRot;
+        dummyMuzzle.SetPositionAndRotation(syncPos, syncQuat);
 
         // do instantiation
-        AmmoManager.AmmoCfg ammoCfg = ammoManager.ammoCfgs[i];
+        AmmoManager.AmmoCfg ammoCfg = ammoManager.ammoCfgs[index];
         if (rank > ammoCfg.ammoLevels.Length)
         {
             Debug.LogError("Rank is out of level length!");
@@ -338,9 +335,9 @@ public class PlayerAttack : MonoBehaviour
         {
             if (soloProjectiles[i] != null)
             {
-                Projectile cacheCode = soloProjectiles[i].GetComponent<Projectile>();
-                if (cacheCode != null)
-                    cacheCode.ProjectileAbort();
+                Projectile projectile = soloProjectiles[i].GetComponent<Projectile>();
+                if (projectile != null)
+                    projectile.ProjectileAbort();
                 soloProjectiles[i] = null;
             }
         }
@@ -367,11 +364,11 @@ public class PlayerAttack : MonoBehaviour
         return -1;
     }
 
-    public void GetLoadedAmmoInfo(int index, out AmmoType at, out int rank, out int j, out int clip, out int loadIndexForUI)
+    public void GetLoadedAmmoInfo(int index, out AmmoType at, out int rank, out int ammoIndex, out int clip, out int loadIndexForUI)
     {
         at = AmmoType.DEFAULT;
         rank = 0;
-        j = 0;
+        ammoIndex = 0;
         clip = 0;
         loadIndexForUI = 0;
         if (ammoAttrs == null)
@@ -384,7 +381,7 @@ public class PlayerAttack : MonoBehaviour
                 {
                     at = ammoAttrs[i].type;
                     rank = ammoAttrs[i].rank;
-                    j = i;
+                    ammoIndex = i;
                     clip = ammoAttrs[i].curClip;
                     loadIndexForUI = ammoAttrs[i].loadIndex;
                     break;
@@ -396,7 +393,7 @@ public class PlayerAttack : MonoBehaviour
                 {
                     at = ammoAttrs[i].type;
                     rank = ammoAttrs[i].rank;
-                    j = i;
+                    ammoIndex = i;
                     clip = ammoAttrs[i].curClip;
                     loadIndexForUI = 1;
                     break;
@@ -405,11 +402,11 @@ public class PlayerAttack : MonoBehaviour
         }
     }
 
-    public void GetLoadedAmmoInfo(AmmoType type, out AmmoType at, out int rank, out int j, out int clip, out int loadIndexForUI)
+    public void GetLoadedAmmoInfo(AmmoType type, out AmmoType at, out int rank, out int ammoIndex, out int clip, out int loadIndexForUI)
     {
         at = AmmoType.DEFAULT;
         rank = 0;
-        j = 0;
+        ammoIndex = 0;
         clip = 0;
         loadIndexForUI = 0;
         if (ammoAttrs == null)
@@ -422,7 +419,7 @@ public class PlayerAttack : MonoBehaviour
                 {
                     at = ammoAttrs[i].type;
                     rank = ammoAttrs[i].rank;
-                    j = i;
+                    ammoIndex = i;
                     clip = ammoAttrs[i].curClip;
                     loadIndexForUI = ammoAttrs[i].loadIndex;
                     break;
@@ -434,7 +431,7 @@ public class PlayerAttack : MonoBehaviour
                 {
                     at = ammoAttrs[i].type;
                     rank = ammoAttrs[i].rank;
-                    j = i;
+                    ammoIndex = i;
                     clip = ammoAttrs[i].curClip;
                     loadIndexForUI = 1;
                     break;
@@ -492,29 +489,29 @@ public class PlayerAttack : MonoBehaviour
     {
         AmmoManager.AmmoLevel ammoLevel = ammoManager.ammoCfgs[i].ammoLevels[ammoAttrs[i].rank - 1];
 
-        Projectile cacheCode = ammoLevel.projectile.GetComponent<Projectile>();
-        if (cacheCode == null || cacheCode.homingLayer.value == 0)
+        Projectile projectile = ammoLevel.projectile.GetComponent<Projectile>();
+        if (projectile == null || projectile.homingLayer.value == 0)
             return string.Empty;
 
         float minDistance = float.MaxValue;
-        int layerIndex = -1;
+        int nearestIndex = -1;
 
-        Collider[] overlaps = Physics.OverlapSphere(playerTrans.position, cacheCode.homingRadius, cacheCode.homingLayer);
+        Collider[] overlaps = Physics.OverlapSphere(playerTrans.position, projectile.homingRadius, projectile.homingLayer);
         for (int l = 0; l < overlaps.Length; ++l)
         {
             Vector3 distance = overlaps[l].transform.position - playerTrans.position;
-            if (cacheCode.homingAngle == 360.0f
-                || Vector3.Angle(playerTrans.forward, distance) <= (cacheCode.homingAngle * 0.5f))
+            if (projectile.homingAngle == 360.0f
+                || Vector3.Angle(playerTrans.forward, distance) <= (projectile.homingAngle * 0.5f))
             {
                 if (distance.sqrMagnitude < minDistance)
                 {
                     minDistance = distance.sqrMagnitude;
-                    layerIndex = l;
+                    nearestIndex = l;
                 }
             }
         }
 
-        return (layerIndex >= 0) ? overlaps[layerIndex].transform.name : string.Empty;
+        return (nearestIndex >= 0) ? overlaps[nearestIndex].transform.name : string.Empty;
     }
 
     private void SortReload(int i)
@@ -546,25 +543,25 @@ public class PlayerAttack : MonoBehaviour
 
     public void SetBossAmmo()
     {
-        int iPA = -1, iBA = -1;
+        int particularIndex = -1, bossIndex = -1;
         for (int i = 0; i < ammoAttrs.Length; ++i)
         {
             if (ammoAttrs[i].type == particularAmmoType)
-                iPA = i;
+                particularIndex = i;
             if (ammoAttrs[i].type == bossAmmoType)
-                iBA = i;
+                bossIndex = i;
         }
 
-        if (iPA < 0 || iBA < 0)
+        if (particularIndex < 0 || bossIndex < 0)
             return;
 
         // if not get, startup reload
-        if (ammoAttrs[iBA].rank == 0)
-            ammoAttrs[iBA].curReloadTime = 0.01f;
+        if (ammoAttrs[bossIndex].rank == 0)
+            ammoAttrs[bossIndex].curReloadTime = 0.01f;
 
-        ammoAttrs[iBA].rank = ammoAttrs[iPA].rank;
+        ammoAttrs[bossIndex].rank = ammoAttrs[particularIndex].rank;
 
-        ResetAmmo(ammoAttrs[iPA].type);
+        ResetAmmo(ammoAttrs[particularIndex].type);
         if (IsInvoking(attackText))
         {
             zmNetworkManager.SendCancelAttack();

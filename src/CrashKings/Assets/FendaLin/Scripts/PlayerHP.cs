@@ -119,12 +119,12 @@ public class PlayerHP : MonoBehaviour
 
     public bool IsHPRemain
     {
-        get { return (curHP > 0) ? true : false; }
+        get { return curHP > 0; }
     }
 
     public bool IsHPFull
     {
-        get { return (curHP >= baseHP) ? true : false; }
+        get { return curHP >= baseHP; }
     }
 
     public bool IsLeave
@@ -572,7 +572,7 @@ public class PlayerHP : MonoBehaviour
     void CheckHealing()
     {
         Collider[] colliders = Physics.OverlapSphere(playerTrans.position, checkHealingRadius, healingLayerMask);
-        PlayerHP nearestHealingBond = this;
+        PlayerHP lowestHPHealingBond = this;
         int hp = baseHP;
 
         for (int i = 0; i < colliders.Length; i++)
@@ -581,32 +581,32 @@ public class PlayerHP : MonoBehaviour
 
             if (tempHealingBond != null && tempHealingBond.CurHP < hp && tempHealingBond.IsHPRemain)
             {
-                nearestHealingBond = tempHealingBond;
+                lowestHPHealingBond = tempHealingBond;
                 hp = tempHealingBond.CurHP;
             }
         }
 
-        if (name == nearestHealingBond.name)
+        if (name == lowestHPHealingBond.name)
         {
             return;
         }
 
-        checkHealingHP = nearestHealingBond.CurHP;
+        checkHealingHP = lowestHPHealingBond.CurHP;
         preHealingTimer = 0f;
-        healingBondTrans = nearestHealingBond.transform;
-        healingBondPH = nearestHealingBond;
+        healingBondTrans = lowestHPHealingBond.transform;
+        healingBondPH = lowestHPHealingBond;
     }
 
     public void SetHealing(string bondName)
     {
-        GameObject bondBoj = GameObject.Find(bondName);
+        GameObject bondObj = GameObject.Find(bondName);
 
-        if (bondBoj == null)
+        if (bondObj == null)
         {
             return;
         }
 
-        PlayerHP tempHealingBond = bondBoj.GetComponent<PlayerHP>();
+        PlayerHP tempHealingBond = bondObj.GetComponent<PlayerHP>();
 
         if (tempHealingBond == null || tempHealingBond.CurHealingBondObj != null || tempHealingBond.CurHealingObj != null)
         {
@@ -629,7 +629,7 @@ public class PlayerHP : MonoBehaviour
 
                 if (healingBond != null)
                 {
-                    healingBond.SetInit(playerTrans, bondBoj.transform);
+                    healingBond.SetInit(playerTrans, bondObj.transform);
                 }
 
                 Recycle recycle = curHealingBondObj.GetComponent<Recycle>();
@@ -643,7 +643,7 @@ public class PlayerHP : MonoBehaviour
 
         if (healingFX != null)
         {
-            tempHealingBond.CurHealingObj = poolingManager.InstantiatePM(healingFX.name, bondBoj.transform.position, bondBoj.transform.rotation, bondBoj.transform);
+            tempHealingBond.CurHealingObj = poolingManager.InstantiatePM(healingFX.name, bondObj.transform.position, bondObj.transform.rotation, bondObj.transform);
 
             if (tempHealingBond.CurHealingObj != null)
             {
@@ -671,7 +671,7 @@ public class PlayerHP : MonoBehaviour
             }
         }
 
-        if (zmNetworkManager.CheckLocalPlayer(bondBoj.name))
+        if (zmNetworkManager.CheckLocalPlayer(bondObj.name))
         {
             tempHealingBond.HealingBondTrans = playerTrans;
             tempHealingBond.HealingBondPH = this;
@@ -697,11 +697,11 @@ public class PlayerHP : MonoBehaviour
 
         if (!string.IsNullOrEmpty(bondName))
         {
-            GameObject temp = GameObject.Find(bondName);
+            GameObject bondObj = GameObject.Find(bondName);
 
-            if (temp != null)
+            if (bondObj != null)
             {
-                PlayerHP tempBondPH = temp.GetComponent<PlayerHP>();
+                PlayerHP tempBondPH = bondObj.GetComponent<PlayerHP>();
 
                 if (tempBondPH != null)
                 {
