@@ -6,7 +6,7 @@ using UnityEngine.Hosting;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The battle (issue 9) with a server and two clients: spawn, camera, joystick, attack, projectiles, damage, death, rewards, leaving, audio; then the battle UI (issue 4).</summary>
+/// <summary>The battle with a server and two clients: spawn, camera, joystick, attack, projectiles, damage, death, rewards, leaving, audio; then the battle UI.</summary>
 public class BattleTests
 {
     /// <summary>Where BattleScene puts the main camera: the offset FollowingCamera keeps from the aircraft it follows.</summary>
@@ -423,7 +423,7 @@ public class BattleTests
         }
     }
 
-    // ---- the battle UI (issue 4) ----
+    // ---- the battle UI ----
 
     [Fact]
     public void AHeldAttackButtonFiresTheLocalAmmoAndTheAmmoTextShowsTheClipGoingDown()

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
-/// <summary>The battle's minion waves, dropped ammo, the boss and healing (issue 10), and MinionAI's aim and dodge (issue 3): a server and two clients.</summary>
+/// <summary>The battle's minion waves, dropped ammo, the boss and healing, and MinionAI's aim and dodge: a server and two clients.</summary>
 public class MinionAmmoBossTests
 {
     private static readonly Vector3 Center = new Vector3(0f, 10f, 0f);
@@ -182,7 +182,7 @@ public class MinionAmmoBossTests
         }, 10, "the flights");
     }
 
-    // ---- issue 10 ----
+    // ---- minion waves, dropped ammo, the boss and healing ----
 
     [Fact]
     public void FirstWaveComesOnBothClientsMovesDragsIsShotDownDropsAmmoAndLeavesWhenItsTimeIsOver()
@@ -459,7 +459,7 @@ public class MinionAmmoBossTests
         }
     }
 
-    // ---- issue 3: MinionAI ----
+    // ---- MinionAI ----
 
     [Fact]
     public void MinionTurnsToAndFiresAtAPlayerInRangeAndSidestepsAProjectileComingAtIt()
