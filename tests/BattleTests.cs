@@ -131,6 +131,8 @@ public class BattleTests
             Do(w, d.Boss, "hold");
             w.Until(() => HP(d.Player, d.PlayerName) < 100, 3, "a hit");
             Assert.True(ScreenHurt(d.Player), "the hurt player's screen shows the hurt");
+            float power = d.Player.Run(() => d.Player.FindAny("ScreenHurtFX").GetComponent<Image>().material.GetFloat("_OpacityPower"));
+            Assert.True(power > 0.3f + (99 - HP(d.Player, d.PlayerName)) * 0.01f, "the first hit's damage in the hurt (min 0.3, 0.01 an HP)");
             Assert.False(ScreenHurt(d.Boss));
             w.Until(() => HP(d.Player, d.PlayerName) < 30, 5, "a low HP");
             Do(w, d.Boss, "release");
@@ -147,7 +149,10 @@ public class BattleTests
             Duel d = StartDuel(w);
             DragTowardTheBoss(w, d); // touching the mutated boss is lethal
             w.Until(() => HP(d.Player, d.PlayerName) == 0 && HP(d.Boss, d.PlayerName) == 0, 3, "0 HP on both clients");
+            Vector3 died = Position(d.Player, d.PlayerName);
             w.Until(() => Position(w.A, d.PlayerName).y < 9f && Position(w.B, d.PlayerName).y < 9f, 2, "the fall on both clients");
+            Vector3 fallen = Position(d.Player, d.PlayerName) - died;
+            Assert.True(new Vector2(fallen.x, fallen.z).magnitude < 1f, "the joystick still held moves no dead aircraft");
             Dictionary<Engine, AudioSource> crashes = new Dictionary<Engine, AudioSource>();
             w.Until(() =>
             {

@@ -77,6 +77,12 @@ public class LobbyTests
             Assert.Equal("0", w.Get<Text>(w.A, "ptText").text);
             Assert.False(Active(w, w.A, "CraftPurchasePanel"));
             Assert.True(w.Get<Button>(w.A, "MainButton").interactable);
+
+            // the Falcon is priced in currency alone, which a new account lacks
+            w.Do(w.A, "prev");
+            w.Do(w.A, "buycraft");
+            w.Do(w.A, "confirm");
+            w.Until(() => Message(w, w.A) == "Not enough funds", 10, "refusal in currency");
         }
     }
 
@@ -138,6 +144,19 @@ public class LobbyTests
             w.Do(w.B, "chat ");
             w.Step(30);
             Assert.Single(ChatLines(w, w.A));
+
+            // as the view (200 high) fills, two lines (30 high each) at once: the view scrolls on to the newest
+            for (int i = 0; i < 4; i++)
+            {
+                w.Step(31);
+                w.Do(w.A, "chat a" + i);
+                w.Do(w.B, "chat b" + i);
+            }
+            w.Until(() => ChatLines(w, w.A).Length == 9, 10, "the lines");
+            w.Step(30);
+            RectTransform content = w.Get<RectTransform>(w.A, "ChatContent");
+            Assert.Equal(270f, w.A.Run(() => content.sizeDelta.y));
+            Assert.Equal(70f, w.A.Run(() => content.anchoredPosition.y), 1f);
         }
     }
 

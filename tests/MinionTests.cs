@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
@@ -355,6 +356,11 @@ public class MinionAmmoBossTests
             w.Do(firstClient, "release");
             w.Until(() => w.Clients.All(e => Minions(e, Shooter).Except(before).Count() == 2), 3, "the boss's shooters");
             Assert.Equal(Minions(w.A, m => true).Except(before), Minions(w.B, m => true).Except(before));
+
+            // past 50% and 25% in one frame: both groups come out, each from its own spawn data (3 missiles a side)
+            bossClient.Run(() => { PlayerHP hp = GameObject.Find(boss).GetComponent<PlayerHP>(); hp.Hurt(hp.CurHP - 99); hp.Hurt(50); });
+            HashSet<string>[] missiles = { new HashSet<string>(), new HashSet<string>() };
+            w.Until(() => missiles.Select((seen, c) => { seen.UnionWith(Minions(w.Clients[c], a => a.isSuicide && a.damage == 20)); return seen.Count; }).All(n => n == 6), 3, "the missiles");
 
             // touching it is lethal: chance brings the other player against it
             Place(firstClient, first, Pos(firstClient, boss) + new Vector3(3.5f, 0f, 0f));

@@ -1910,6 +1910,10 @@ public class ZMNetworkManager : MonoBehaviour
                             info.result = 1;
                         }
                     }
+                    else if (ammoPricings[info.index].currencyPrice > 0)
+                    {
+                        info.result = 1;
+                    }
                 }
             }
             else if (info.shoppingType == 2)
@@ -1947,6 +1951,10 @@ public class ZMNetworkManager : MonoBehaviour
                             info.result = 1;
                         }
                     }
+                    else if (aircraftPricings[info.index].currencyPrice > 0)
+                    {
+                        info.result = 1;
+                    }
                 }
             }
             else if (info.shoppingType == 3)
@@ -1975,6 +1983,10 @@ public class ZMNetworkManager : MonoBehaviour
                     {
                         info.result = 1;
                     }
+                }
+                else if (ammoSlotPricings[info.index].currencyPrice > 0)
+                {
+                    info.result = 1;
                 }
             }
 

@@ -72,15 +72,16 @@ public class ChatManager : MonoBehaviour
             chatItem.SetChatItem(str, isMine);
         }
 
-        float difContentHeight = Mathf.Round(Mathf.Clamp(chatContentRectTrans.localPosition.y + (chatViewTrans as RectTransform).sizeDelta.y - chatContentRectTrans.sizeDelta.y, 0.0f, float.MaxValue));
-        bool isLastBottom = Mathf.Abs((chatContentRectTrans.localPosition.y + (chatViewTrans as RectTransform).sizeDelta.y) - chatContentRectTrans.sizeDelta.y) < 1.0f || (chatViewTrans as RectTransform).sizeDelta.y >= chatContentRectTrans.sizeDelta.y;
+        Vector2 contentPos = smoothTimer < smoothDuration ? targetPos : chatContentRectTrans.anchoredPosition; //where a smooth scroll in progress ends
+        float difContentHeight = Mathf.Round(Mathf.Clamp(contentPos.y + (chatViewTrans as RectTransform).sizeDelta.y - chatContentRectTrans.sizeDelta.y, 0.0f, float.MaxValue));
+        bool isLastBottom = Mathf.Abs((contentPos.y + (chatViewTrans as RectTransform).sizeDelta.y) - chatContentRectTrans.sizeDelta.y) < 1.0f || (chatViewTrans as RectTransform).sizeDelta.y >= chatContentRectTrans.sizeDelta.y;
         float dif = Mathf.Clamp((go.transform as RectTransform).sizeDelta.y - difContentHeight, 0.0f, float.MaxValue);
 
         if (dif > 0.0f)
         {
             if (isLastBottom)
             {
-                targetPos = chatContentRectTrans.anchoredPosition;
+                targetPos = contentPos;
                 targetPos.y += dif;
                 smoothTimer = 0.0f;
             }

@@ -190,7 +190,7 @@ public class MinionAttack : MonoBehaviour
             {
                 playerHP.Hurt(damage);
             }
-            if(isSuicide)
+            if(isSuicide && playerHP!=null)
             {
                 minionHP.LethalHurt(playerHP.CheckPlayerHPLocalPlayer());
             }
@@ -207,7 +207,7 @@ public class MinionAttack : MonoBehaviour
             {
                 playerHP.Hurt(damage);
             }
-            if (isSuicide)
+            if (isSuicide && playerHP != null)
             {
                 minionHP.LethalHurt(playerHP.CheckPlayerHPLocalPlayer());
             }

@@ -126,7 +126,7 @@ public class PlayerMotion : MonoBehaviour {
             }
         }
 
-        if (isMoving) {
+        if (isMoving && !playerInfo.IsDead) {
             playerTrans.Translate(moveSpeed * Time.deltaTime * (isBossAvatar ? playerTrans.forward : dummyLookAt.forward), Space.World);
         }
 

@@ -349,7 +349,7 @@ public class PlayerHP : MonoBehaviour
         }
         else if (CompareTag(playerText))
         {
-            screenHurt.SetScreenHurt(baseHP - curHP);
+            screenHurt.SetScreenHurt(baseHP - curHP + dmg);
         }
         
         curHP -= dmg;

@@ -34,7 +34,7 @@ public class PlayerMinion : MonoBehaviour
 
     #endregion
 
-    private ZMNetworkManager.MinionMultiSpawn[] playerMinionMultiSpawns;
+    private ZMNetworkManager.MinionMultiSpawn[][] playerMinionMultiSpawns; //spawn data of each dispatched group
 
     private ZMNetworkManager zmNetworkManager;
 
@@ -65,6 +65,7 @@ public class PlayerMinion : MonoBehaviour
 
         playerTrans = transform;
         playerMinionGroupIndex = -1;
+        playerMinionMultiSpawns = new ZMNetworkManager.MinionMultiSpawn[playerMinionGroupCfgs.Length][];
     }
 
     // Update is called once per frame
@@ -86,7 +87,7 @@ public class PlayerMinion : MonoBehaviour
         {
             playerMinionGroupCfgs[i].timer += Time.deltaTime;
 
-            if (i > playerMinionGroupIndex)
+            if (i > playerMinionGroupIndex || playerMinionMultiSpawns[i] == null)
             {
                 continue;
             }
@@ -102,33 +103,33 @@ public class PlayerMinion : MonoBehaviour
                 {
                     for (int k = 0; k < playerMinionGroupCfgs[i].minionCfgs[j].spawnTrans.Length; k++)
                     {
-                        if (j >= playerMinionMultiSpawns.Length)
+                        if (j >= playerMinionMultiSpawns[i].Length)
                         {
                             Debug.LogError("Out of playerMinionMultiSpawns!");
                             continue;
                         }
 
-                        if (k >= playerMinionMultiSpawns[j].minionCountSpawns.Length)
+                        if (k >= playerMinionMultiSpawns[i][j].minionCountSpawns.Length)
                         {
                             Debug.LogError("Out of playerMinionCountSpawns!");
                             continue;
                         }
 
-                        if (playerMinionGroupCfgs[i].minionCfgs[j].count < playerMinionMultiSpawns[j].minionCountSpawns[k].minionSpawns.Length)
+                        if (playerMinionGroupCfgs[i].minionCfgs[j].count < playerMinionMultiSpawns[i][j].minionCountSpawns[k].minionSpawns.Length)
                         {
                             if (playerMinionGroupCfgs[i].minionCfgs[j].isMissile)
                             {
-                                Vector3 vec3X = playerMinionMultiSpawns[j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].posX * playerTrans.right;
+                                Vector3 vec3X = playerMinionMultiSpawns[i][j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].posX * playerTrans.right;
                                 Vector3 vec3Z = playerMinionGroupCfgs[i].spawnAreaRadiusFactor * -playerTrans.forward;
                                 Vector3 vec3 = playerTrans.position + vec3X + vec3Z;
 
-                                playerMinionMultiSpawns[j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].posX = vec3.x;
-                                playerMinionMultiSpawns[j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].posY = vec3.y;
-                                playerMinionMultiSpawns[j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].posZ = vec3.z;
-                                playerMinionMultiSpawns[j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].rotY = playerTrans.eulerAngles.y;
+                                playerMinionMultiSpawns[i][j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].posX = vec3.x;
+                                playerMinionMultiSpawns[i][j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].posY = vec3.y;
+                                playerMinionMultiSpawns[i][j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].posZ = vec3.z;
+                                playerMinionMultiSpawns[i][j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count].rotY = playerTrans.eulerAngles.y;
                             }
 
-                            battleManager.CreatePlayerMinion(playerMinionGroupCfgs[i].minionCfgs[j].minion, playerMinionMultiSpawns[j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count]);
+                            battleManager.CreatePlayerMinion(playerMinionGroupCfgs[i].minionCfgs[j].minion, playerMinionMultiSpawns[i][j].minionCountSpawns[k].minionSpawns[playerMinionGroupCfgs[i].minionCfgs[j].count]);
                         }
                     }
 
@@ -176,7 +177,7 @@ public class PlayerMinion : MonoBehaviour
 
         playerMinionGroupIndex = index;
         playerMinionGroupCfgs[index].timer = 0f;
-        playerMinionMultiSpawns = mmss;
+        playerMinionMultiSpawns[index] = mmss;
     }
 
     ZMNetworkManager.MinionMultiSpawn[] CreatePlayerMinionSpawn(int index)
