@@ -360,7 +360,12 @@ public class MinionAmmoBossTests
             // past 50% and 25% in one frame: both groups come out, each from its own spawn data (3 missiles a side)
             bossClient.Run(() => { PlayerHP hp = GameObject.Find(boss).GetComponent<PlayerHP>(); hp.Hurt(hp.CurHP - 99); hp.Hurt(50); });
             HashSet<string>[] missiles = { new HashSet<string>(), new HashSet<string>() };
-            w.Until(() => missiles.Select((seen, c) => { seen.UnionWith(Minions(w.Clients[c], a => a.isSuicide && a.damage == 20)); return seen.Count; }).All(n => n == 6), 3, "the missiles");
+            w.Until(() =>
+            {
+                for (int c = 0; c < missiles.Length; c++)
+                    missiles[c].UnionWith(Minions(w.Clients[c], a => a.isSuicide && a.damage == 20));
+                return missiles.All(seen => seen.Count == 6);
+            }, 3, "the missiles on both clients");
 
             // touching it is lethal: chance brings the other player against it
             Place(firstClient, first, Pos(firstClient, boss) + new Vector3(3.5f, 0f, 0f));
