@@ -130,10 +130,10 @@ public class BattleTests
             Duel d = StartDuel(w);
             Do(w, d.Boss, "hold");
             w.Until(() => HP(d.Player, d.PlayerName) < 100, 3, "a hit");
-            Assert.True(ScreenHurt(d.Player), "the hurt player's screen shows the hurt");
-            float power = d.Player.Run(() => d.Player.FindAny("ScreenHurtFX").GetComponent<Image>().material.GetFloat("_OpacityPower"));
+            float power = ScreenHurt(d.Player);
+            Assert.True(power > 0f, "the hurt player's screen shows the hurt");
             Assert.True(power > 0.3f + (99 - HP(d.Player, d.PlayerName)) * 0.01f, "the first hit's damage in the hurt (min 0.3, 0.01 an HP)");
-            Assert.False(ScreenHurt(d.Boss));
+            Assert.Equal(0f, ScreenHurt(d.Boss));
             w.Until(() => HP(d.Player, d.PlayerName) < 30, 5, "a low HP");
             Do(w, d.Boss, "release");
             w.Until(() => HP(d.Boss, d.PlayerName) == HP(d.Player, d.PlayerName), 2, "the same HP on both clients");
@@ -659,13 +659,13 @@ public class BattleTests
         }
     }
 
-    /// <summary>Whether the screen-hurt image shows, with some opacity in its material.</summary>
-    private static bool ScreenHurt(Engine e)
+    /// <summary>The opacity the screen-hurt image shows: its material's, 0 while the image is off.</summary>
+    private static float ScreenHurt(Engine e)
     {
         return e.Run(() =>
         {
             Image image = e.FindAny("ScreenHurtFX").GetComponent<Image>();
-            return image.enabled && image.material.GetFloat("_OpacityPower") > 0f;
+            return image.enabled ? image.material.GetFloat("_OpacityPower") : 0f;
         });
     }
 
